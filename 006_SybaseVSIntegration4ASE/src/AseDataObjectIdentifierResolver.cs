@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.VisualStudio.Data;
+using Microsoft.VisualStudio.OLE.Interop;
+
+namespace Sybase.VSIntegration4.ASE
+{
+    class AseDataObjectIdentifierResolver : DataObjectIdentifierResolver, IObjectWithSite
+    {
+        private DataConnection _connection;
+	    public AseDataObjectIdentifierResolver()
+	    {
+	    }
+
+        #region IObjectWithSite Members
+
+        void IObjectWithSite.GetSite(ref Guid riid, out IntPtr ppvSite)
+        {
+            ppvSite = IntPtr.Zero;
+            throw new NotImplementedException();
+        }
+
+        void IObjectWithSite.SetSite(object pUnkSite)
+        {
+            _connection = (DataConnection)pUnkSite;
+        }
+
+        #endregion
+
+        #region Method Ovverides
+
+        protected override object[] QuickExpandIdentifier(string typeName, object[] partialIdentifier)
+        {
+            if (typeName == null)
+            {
+                throw new ArgumentNullException("typeName");
+            }
+            object[] array = null;
+            int num= GetIdentifierLength(typeName);
+            if (num == -1)
+            {
+                throw new NotSupportedException();
+            }
+            array = new object[num];
+            if (partialIdentifier != null)
+            {
+                if (partialIdentifier.Length > num)
+                {
+                    throw new InvalidOperationException();
+                }
+                partialIdentifier.CopyTo(array, num - partialIdentifier.Length);
+            }
+            if (num > 0 && !(array[0] is string))
+            {
+                array[0] = (_connection.SourceInformation["DefaultCatalog"] as string);
+            }
+            if (num > 1 && !(array[1] is string))
+            {
+                array[1] = (_connection.SourceInformation["DefaultSchema"] as string);
+            }
+            return array;
+
+        }
+
+        protected override object[] QuickContractIdentifier(string typeName, object[] fullIdentifier)
+        {
+            if (typeName == null)
+            {
+                throw new ArgumentNullException("typeName");
+            }
+	       if(typeName == "" || typeName == "User")
+	       {
+		       return base.QuickContractIdentifier(typeName, fullIdentifier);
+	       }
+            object[] array = null;
+            int identifierLength = GetIdentifierLength(typeName);
+            if (identifierLength == -1)
+            {
+                throw new NotSupportedException();
+            }
+
+            array = new object[identifierLength];
+
+            if (fullIdentifier != null)
+            {
+                fullIdentifier.CopyTo(array, identifierLength - fullIdentifier.Length);
+            }
+            if (array.Length > 0 && array[0] != null)
+            {
+                string text = _connection.SourceInformation["DefaultCatalog"] as string;
+                if (_connection.ObjectItemComparer.Compare("", array, 0, text) == 0)
+                {
+                    array[0] = null;
+                }
+            }
+            if (array.Length > 1 && array[1] != null)
+            {
+                string text2 = _connection.SourceInformation["DefaultSchema"] as string;
+                if (_connection.ObjectItemComparer.Compare("", array, 1, text2) == 0)
+                {
+                    array[1] = null;
+                }
+            }
+            return array;
+        }
+        #region IdentifierLength
+
+        internal static int GetIdentifierLength(string typeName)
+        {
+            string text = typeName;
+            switch (text)
+            {
+                case "":
+                    return 0;
+                case "Catalog":
+                case "DataType":
+                case "User":
+                    return 1;
+                case "Schema":
+                    return 2;
+                case "Default":
+                case "ProxyTable":
+                case "Rule":
+                case "StoredProcedure":
+                case "Table":
+                case "UserDefinedFunction":
+                case "UserDefinedType":
+                case "View":
+                case "WebServicesAsTable":
+                    return 3;
+                case "CheckConstraint":
+                case "Column":
+                case "ForeignKey":
+                case "Index":
+                case "InsteadOfTrigger":
+                case "PrimaryKey":
+                case "StoredProcedureParameter":
+                case "StoredProcedureColumn":
+                case "TableForeignKey":
+                case "TableUniqueKey":
+                case "Trigger":
+                case "UniqueConstraint":
+                case "UserDefinedFunctionParameter":
+                case "ViewColumn":
+                    return 4;
+                case "TableForeignKeyColumn":
+                case "TableUniqueKeyColumn":
+                    return 5;
+                default:
+                    return -1;
+            }
+        }
+
+        #endregion
+
+        #endregion
+    }
+}
