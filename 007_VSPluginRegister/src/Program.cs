@@ -400,6 +400,11 @@ namespace VSPluginRegister
                 Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(packageKey);
             }
             catch { }
+            try
+            {
+                Microsoft.Win32.Registry.LocalMachine.OpenSubKey(menuKey, true).DeleteValue(packageCode);
+            }
+            catch { }
             m_log.WriteLine("Complete...\n");
         }
 
