@@ -300,9 +300,11 @@ namespace Sybase.AdoNet4.AseDestination
 				case DataType.DT_BYTES:
                     return buffer.GetBytes(inputCol.BufferIdx);
                 case DataType.DT_IMAGE:
+					return buffer.GetBlobData(inputCol.BufferIdx, 0, (int) buffer.GetBlobLength(inputCol.BufferIdx));
 				case DataType.DT_TEXT:
+					return System.Text.Encoding.Default.GetString(buffer.GetBlobData(inputCol.BufferIdx, 0, (int) buffer.GetBlobLength(inputCol.BufferIdx)));
 				case DataType.DT_NTEXT:
-					return buffer.GetBlobData(inputCol.BufferIdx, 0, (int) buffer.GetBlobLength(inputCol.BufferIdx));								
+					return System.Text.Encoding.Unicode.GetString(buffer.GetBlobData(inputCol.BufferIdx, 0, (int) buffer.GetBlobLength(inputCol.BufferIdx)));								
 				case DataType.DT_WSTR:
                 case DataType.DT_STR:
 					return buffer.GetString(inputCol.BufferIdx);																												
