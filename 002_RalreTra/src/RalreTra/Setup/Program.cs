@@ -14,7 +14,6 @@ using RalreTra.Engine;
 using RalreTra.Engine.Data.Schema;
 using System.Configuration.Install;
 using System.ServiceProcess;
-using RalreTra.Engine.Admin;
 using RalreTra.Engine.Registration;
 using RalreTra.Engine.Index;
 using Microsoft.Win32;
@@ -65,7 +64,7 @@ namespace RalreTra.Setup
                 if (!m_args.ContainsKey("BASE_PATH"))
                 {
                     string basePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                    basePath = basePath.Substring(0,basePath.LastIndexOf(@"\"));
+                    basePath = basePath.Substring(0,basePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
                     if (basePath.EndsWith(@"\"))
                     {
                         m_args.Add("BASE_PATH", basePath );
@@ -147,8 +146,23 @@ namespace RalreTra.Setup
                 }
                 ));
 
+                AddCommand("INSTALL-VS", true, new ExecuteCommandDel((string command) =>
+                {
+                    new VisualStudio(this).Run(command);
+                }
+                ));
 
+                AddCommand("DATABASE_SETUP", false, new ExecuteCommandDel((string command) =>
+                {
+                    new DatabaseSetup(this).Run(command);
+                }
+                ));
 
+                AddCommand("LICENSE_MANAGER", false, new ExecuteCommandDel((string command) =>
+                {
+                    new frmLicenseManagerSetup(this).ShowDialog();
+                }
+                ));
 
                 // Keys are walked in the dictionary's order, not the order given on the command
                 // line, and every key present in the arguments runs.

@@ -396,9 +396,9 @@ namespace RalreTra.Setup
         }
 
         /// <summary>
-        /// Deletes the InstalledProducts and Packages keys for one version and package. Each
-        /// DeleteSubKey has its own empty catch, so a missing key, which throws, doesn't stop the
-        /// other deletion or the caller, and "Complete..." is logged regardless.
+        /// Deletes the InstalledProducts and Packages keys and the Menus value for one version and
+        /// package. Each deletion has its own empty catch, so a missing key, which throws, doesn't
+        /// stop the other deletions or the caller, and "Complete..." is logged regardless.
         /// </summary>
         private void RemoveVSPackage(string VSVersion, string packageCode, string className, string name, string dll)
         {
@@ -434,6 +434,16 @@ namespace RalreTra.Setup
             try
             {
                 Registry.LocalMachine.DeleteSubKey(packageKey);
+            }
+            catch
+            {
+            }
+
+            try
+            {
+                RegistryKey reg = Registry.LocalMachine.OpenSubKey(menuKey, true);
+                reg.DeleteValue(packageCode);
+                reg.Close();
             }
             catch
             {
