@@ -1562,10 +1562,10 @@ namespace InterSystems.Globals
 
 			//--- get subscript count
 			int subCnt = 1;
-			int idx2 = refString.IndexOf( (char)',' );
+			int idx2 = IndexOfUnquoted( refString, ',', 0 );
 			while( idx2 > 0 )
 			{
-				idx2 = refString.IndexOf( (char)',', idx2 + 1 );
+				idx2 = IndexOfUnquoted( refString, ',', idx2 + 1 );
 				subCnt++;
 			}
 			retValue = new Object[subCnt];
@@ -1580,7 +1580,7 @@ namespace InterSystems.Globals
 				{
 					endSubscriptIDX = ',';
 				}
-				idx2 = refString.IndexOf( (char)endSubscriptIDX, idx );
+				idx2 = IndexOfUnquoted( refString, (char)endSubscriptIDX, idx );
 				if( refString[idx] == '\"' && refString[idx2 - 1] == '\"' )
 				{
 					retValue[idx3] = (Object)refString.Substring( idx + 1, idx2 - idx - 2 );
@@ -1591,6 +1591,18 @@ namespace InterSystems.Globals
 				idx = idx2 + 1;
 			}
 			return retValue;
+		}
+
+		// Position of c in s at or after start, skipping quoted subscripts.
+		private static int IndexOfUnquoted( String s, char c, int start )
+		{
+			bool quoted = false;
+			for( int i = start; i < s.Length; i++ )
+			{
+				if( s[i] == '\"' ) quoted = !quoted;
+				else if( s[i] == c && !quoted ) return i;
+			}
+			return -1;
 		}
 
 		public virtual Object[] NextNodeSubscripts()

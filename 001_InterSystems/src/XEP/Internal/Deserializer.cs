@@ -794,7 +794,7 @@ namespace InterSystems.XEP.Internal
             }
             catch (Exception exc)
             {
-                Type implType = TypeMap.getImplementationClass(persister, type.DeclaringType, type);
+                Type implType = Util.getImplementationClass(persister, type.DeclaringType, type);
                 if (implType == null)
                 {
                     throw new XEPException(exc);

@@ -827,16 +827,14 @@ namespace InterSystems.XEP.Internal
                     throw new XEPException("Error storing data.");
                 }
 
-                // The ids are rebuilt from that range instead of being sent one by one. Slot 0
-                // gets the first id, the middle slots count up from it, and the last slot takes
-                // the last id. A single record returns just the first id.
+                // The ids are rebuilt from that range instead of being sent one by one: slot i
+                // gets firstId + i, the last id being the end of the range (exclusive).
                 long[] ids = new long[count];
                 ids[0] = firstId;
                 if (count == 1) {
                   return ids;
                 }
-                ids[count - 1] = lastId;
-                for (int i = 1; i < (count - 1); i++) {
+                for (int i = 1; i < count; i++) {
                     ids[i] = (firstId + i);
                 }
                 return ids;
@@ -911,7 +909,7 @@ namespace InterSystems.XEP.Internal
     /// Asks the persister's interface resolver for the implementation type, passing null as its
     /// middle argument; when there is no resolver it returns null.
     /// </summary>
-    internal System.Type getImplementationClass(EventPersister persister, System.Type declaringClass, System.Type clazz) {
+    internal static System.Type getImplementationClass(EventPersister persister, System.Type declaringClass, System.Type clazz) {
         InterfaceResolver resolver = persister.GetInterfaceResolver();
         if (resolver == null) {
             return null;

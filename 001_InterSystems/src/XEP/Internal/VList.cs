@@ -1460,6 +1460,7 @@ namespace InterSystems.XEP.Internal
         data[oldLength + 1] = ITEM_ASCII;
         return;
       }
+      x--; // the long forms count the type byte and the content, as makeItem writes them
       if (x < 65536)
       {
         Array.Copy(data, oldLength + 2, data, oldLength + 4, x);
