@@ -160,6 +160,18 @@ namespace InterSystems.Data.CacheClient
 			Set(H<NRef>(impl), v);
 		}
 
+		// The record store of XEP: the bytes set at the subnode numbered by the node's counter (see ApiXep.NewIds).
+		public static long NodeReference_setNextSubNodeBytesDotNetImpl(long impl, byte* b, int len)
+		{
+			NRef r = H<NRef>(impl);
+			var v = new byte[len];
+			if (len > 0) Marshal.Copy((IntPtr)b, v, 0, len);
+			long id = ApiXep.NewIds(Db(r), r.Name, Subs(r), 1);
+			r.Subs.Add(id);
+			try { Set(r, v); } finally { r.Subs.RemoveAt(r.Subs.Count - 1); }
+			return id;
+		}
+
 		public static void NodeReference_appendIntSubscriptDotNetImpl(long impl, int i) => H<NRef>(impl).Subs.Add(i);
 		public static void NodeReference_appendLongSubscriptDotNetImpl(long impl, long l) => H<NRef>(impl).Subs.Add(l);
 		public static void NodeReference_appendDoubleSubscriptDotNetImpl(long impl, double d) => H<NRef>(impl).Subs.Add(d);

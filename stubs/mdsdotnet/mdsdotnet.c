@@ -85,6 +85,7 @@ void isc_globals_NodeReference_setIntDotNetImpl(int64_t impl, int32_t i) { T(Nod
 void isc_globals_NodeReference_setLongDotNetImpl(int64_t impl, int64_t l) { T(NodeReference_setLongDotNetImpl, 2); ((void (*)(int64_t, int64_t, void **))t)(impl, l, &ex); done(ex); }
 void isc_globals_NodeReference_setDoubleDotNetImpl(int64_t impl, double d) { T(NodeReference_setDoubleDotNetImpl, 2); ((void (*)(int64_t, double, void **))t)(impl, d, &ex); done(ex); }
 void isc_globals_NodeReference_setBytesDotNetImpl(int64_t impl, void * b, int32_t len) { T(NodeReference_setBytesDotNetImpl, 3); ((void (*)(int64_t, void *, int32_t, void **))t)(impl, b, len, &ex); done(ex); }
+int64_t isc_globals_NodeReference_setNextSubNodeBytesDotNetImpl(int64_t impl, void * b, int32_t len) { T(NodeReference_setNextSubNodeBytesDotNetImpl, 3); int64_t r = ((int64_t (*)(int64_t, void *, int32_t, void **))t)(impl, b, len, &ex); done(ex); return r; }
 void isc_globals_NodeReference_appendIntSubscriptDotNetImpl(int64_t impl, int32_t i) { T(NodeReference_appendIntSubscriptDotNetImpl, 2); ((void (*)(int64_t, int32_t, void **))t)(impl, i, &ex); done(ex); }
 void isc_globals_NodeReference_appendLongSubscriptDotNetImpl(int64_t impl, int64_t l) { T(NodeReference_appendLongSubscriptDotNetImpl, 2); ((void (*)(int64_t, int64_t, void **))t)(impl, l, &ex); done(ex); }
 void isc_globals_NodeReference_appendDoubleSubscriptDotNetImpl(int64_t impl, double d) { T(NodeReference_appendDoubleSubscriptDotNetImpl, 2); ((void (*)(int64_t, double, void **))t)(impl, d, &ex); done(ex); }

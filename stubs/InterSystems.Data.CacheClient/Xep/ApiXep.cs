@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Xml;
 
 namespace InterSystems.Data.CacheClient
@@ -30,7 +29,7 @@ namespace InterSystems.Data.CacheClient
 		{
 			var doc = new XmlDocument();
 			doc.LoadXml(xml);
-			var cls = (XmlElement)doc.SelectSingleNode("/Export/Class") ?? throw new CacheError("ERROR #5001: no class in definition");
+			var cls = (XmlElement)doc.SelectSingleNode("/Export/Class") ?? throw new CacheError("no class in definition");
 			string Text(XmlNode n, string path) => n.SelectSingleNode(path)?.InnerText;
 			var c = new XepClass { Name = cls.GetAttribute("name") };
 			string supers = Text(cls, "Super") ?? "";
@@ -75,7 +74,7 @@ namespace InterSystems.Data.CacheClient
 			int k = Array.FindIndex(IdKey, p => p.Equals(column, StringComparison.OrdinalIgnoreCase));
 			if (k >= 0) return subs[k];
 			int i = Array.FindIndex(Props, p => p.Equals(column, StringComparison.OrdinalIgnoreCase));
-			if (i < 0) throw new CacheError("SQLCODE -29: Field '" + column + "' not found in table " + Table);
+			if (i < 0) throw new CacheError("Field '" + column + "' not found in table " + Table);
 			if (!Flat && Root) i++;
 			int pos = 0, type = 0, off = 0, len = 0;
 			for (int n = 0; n <= i; n++) if (!ListCodec.Next(rec, rec.Length, ref pos, out type, out off, out len)) return null;
@@ -126,19 +125,19 @@ namespace InterSystems.Data.CacheClient
 		/// <summary>Byte arguments arrive as byte[] locally and as 8-bit strings from a remote $LIST.</summary>
 		static byte[] Bytes(object[] a, int i) => Arg(a, i) as byte[] ?? Collation.Bytes(Str(a, i));
 
-		static string Missing(object[] a) => "ERROR #5351: Class '" + Str(a, 0) + "' does not exist";
-		static string NotFound(XepClass c, object[] a) => "ERROR #5809: Object to load not found, class '" + c.Name + "', ID '" + Str(a, 1) + "'";
+		static string Missing(object[] a) => "Class '" + Str(a, 0) + "' does not exist";
+		static string NotFound(XepClass c, object[] a) => "Object to load not found, class '" + c.Name + "', ID '" + Str(a, 1) + "'";
 
 		/// <summary>
-		/// Numbers ids from the counter at the root of the data global: the last of count new ids. Like $INCREMENT
+		/// Numbers ids from the counter at a node (the root of a data global): the last of count new ids. Like $INCREMENT
 		/// the counter is outside transactions, so an id given out is never given again after a rollback.
 		/// </summary>
-		internal static long NewIds(Session s, string global, int count)
+		internal static long NewIds(Database db, string global, object[] subs, int count)
 		{
-			lock (s.Db)
+			lock (db)
 			{
-				long last = Collation.ToLong(s.Db.Get(global)) + count;
-				s.Db.SetValue(Database.CheckName(global), new object[0], last);
+				long last = Collation.ToLong(db.Get(global, subs)) + count;
+				db.SetValue(Database.CheckName(global), Database.Norm(subs), last);
 				return last;
 			}
 		}
@@ -154,7 +153,7 @@ namespace InterSystems.Data.CacheClient
 		{
 			string xml = string.Concat(Enumerable.Range(0, 5).Select(i => Str(a, i)));
 			try { s.Set(XepClass.Defs, new object[] { XepClass.Parse(xml).Name, "source" }, xml); }
-			catch (XmlException e) { return "ERROR #5001: " + e.Message; }
+			catch (XmlException e) { return "" + e.Message; }
 			return null;
 		}
 
@@ -166,7 +165,7 @@ namespace InterSystems.Data.CacheClient
 			XepClass c = XepClass.Parse(xml);
 			var names = c.Types.Select(t => t[0]).ToList();
 			foreach (string p in c.IdKey.Concat(c.Indices.SelectMany(i => i.Value)))
-				if (!names.Contains(p)) return "ERROR #5652: Property '" + p + "' of index in class '" + name + "' does not exist";
+				if (!names.Contains(p)) return "Property '" + p + "' of index in class '" + name + "' does not exist";
 			s.Set(XepClass.Defs, new object[] { name, "compiled" }, xml);
 			s.Set(XepClass.Defs, new object[] { name, "time" }, (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
 			s.KillNode(XepClass.Defs, name, "source");
@@ -246,7 +245,7 @@ namespace InterSystems.Data.CacheClient
 		{
 			XepClass c = XepClass.Get(s.Db, Str(a, 0));
 			if (c == null) return -1L;
-			long id = NewIds(s, c.DataGlobal, 1);
+			long id = NewIds(s.Db, c.DataGlobal, new object[0], 1);
 			Store(s, c, new object[] { id }, Bytes(a, 1));
 			return id;
 		}
@@ -257,7 +256,7 @@ namespace InterSystems.Data.CacheClient
 			XepClass c = XepClass.Get(s.Db, Str(a, 0));
 			if (c == null) return Missing(a);
 			object[] subs = ListCodec.Decode(Bytes(a, 1)).ToArray();
-			if (s.Db.Data(c.DataGlobal, subs) % 2 == 1) return "ERROR #5805: ID key not unique for extent '" + c.Name + "'";
+			if (s.Db.Data(c.DataGlobal, subs) % 2 == 1) return "ID key not unique for extent '" + c.Name + "'";
 			Store(s, c, subs, Bytes(a, 2));
 			return null;
 		}

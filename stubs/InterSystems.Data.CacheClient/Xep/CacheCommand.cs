@@ -80,10 +80,10 @@ namespace InterSystems.Data.CacheClient
 		{
 			Database db = (connection.Session ?? throw new CacheError("<DISCONNECT>")).Db;
 			Match m = Regex.Match(sql, @"^\s*SELECT\s+%ID\s+FROM\s+([%\w.]+)(?:\s+WHERE\s+(.+?))?(?:\s+ORDER\s+BY\s+(.+?))?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-			if (!m.Success) throw new CacheError("SQLCODE -12: unsupported query " + sql);
+			if (!m.Success) throw new CacheError("unsupported query " + sql);
 			string table = m.Groups[1].Value;
 			c = XepClass.All(db).FirstOrDefault(k => !k.Serial && (Eq(k.Name, table) || Eq(k.Table, table) || Eq(SqlName(k), table)))
-				?? throw new CacheError("SQLCODE -30: Table '" + table + "' not found");
+				?? throw new CacheError("Table '" + table + "' not found");
 			XepClass cls = c;
 			var rows = cls.Scan(db).Select(subs => new KeyValuePair<object[], byte[]>(subs, (byte[])db.Get(cls.DataGlobal, subs)));
 			if (m.Groups[2].Success)
@@ -133,7 +133,7 @@ namespace InterSystems.Data.CacheClient
 		public Func<Func<string, object>, bool> Parse()
 		{
 			var test = Or();
-			if (pos < tokens.Count) throw new CacheError("SQLCODE -1: unexpected '" + Peek + "'");
+			if (pos < tokens.Count) throw new CacheError("unexpected '" + Peek + "'");
 			return test;
 		}
 
@@ -157,19 +157,19 @@ namespace InterSystems.Data.CacheClient
 			if (Take("("))
 			{
 				var t = Or();
-				if (!Take(")")) throw new CacheError("SQLCODE -1: ')' expected");
+				if (!Take(")")) throw new CacheError("')' expected");
 				return t;
 			}
 			var left = Operand();
 			if (Take("IS"))
 			{
 				bool not = Take("NOT");
-				if (!Take("NULL")) throw new CacheError("SQLCODE -1: NULL expected");
+				if (!Take("NULL")) throw new CacheError("NULL expected");
 				return row => IsNull(left(row)) != not;
 			}
 			bool negate = Take("NOT");
 			string op = negate ? "LIKE" : Peek.ToUpperInvariant();
-			if (!new[] { "=", "<>", "!=", "<", "<=", ">", ">=", "LIKE" }.Contains(op) || (negate && !Take("LIKE"))) throw new CacheError("SQLCODE -1: comparison expected at '" + Peek + "'");
+			if (!new[] { "=", "<>", "!=", "<", "<=", ">", ">=", "LIKE" }.Contains(op) || (negate && !Take("LIKE"))) throw new CacheError("comparison expected at '" + Peek + "'");
 			if (!negate) pos++;
 			var right = Operand();
 			return row =>
@@ -185,11 +185,11 @@ namespace InterSystems.Data.CacheClient
 		Func<Func<string, object>, object> Operand()
 		{
 			string t = Peek;
-			if (t == "" || "()=<>!,".IndexOf(t[0]) >= 0) throw new CacheError("SQLCODE -1: value expected at '" + t + "'");
+			if (t == "" || "()=<>!,".IndexOf(t[0]) >= 0) throw new CacheError("value expected at '" + t + "'");
 			pos++;
 			if (t == "?")
 			{
-				if (parameter >= parameters.Length) throw new CacheError("SQLCODE -400: missing parameter " + (parameter + 1));
+				if (parameter >= parameters.Length) throw new CacheError("missing parameter " + (parameter + 1));
 				object v = parameters[parameter++];
 				return row => v;
 			}

@@ -1,0 +1,252 @@
+using System;
+using System.Linq;
+using InterSystems.Data.CacheClient;
+using InterSystems.XEP;
+using InterSystems.XEP.Attributes;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace XepTests
+{
+	public class Reading
+	{
+		public string Sensor;
+		public int Level;
+	}
+
+	public class Sample
+	{
+		[Id]
+		public long? Id;
+		public string Name;
+		public int[] Values;
+	}
+
+	[Index(name = "ByCity", fields = new[] { "City" }, type = IndexType.simple)]
+	public class Person
+	{
+		[Id(generated = false)]
+		public string Code;
+		public string City;
+		public int Age;
+	}
+
+	public interface IShape { }
+
+	public class Circle : IShape
+	{
+		public double Radius;
+	}
+
+	public class Drawing
+	{
+		public string Title;
+		public IShape Shape;
+	}
+
+	public class Fragile
+	{
+		public string Name;
+		public Fragile() { if (Broken) throw new InvalidOperationException("constructor refused"); }
+		internal static bool Broken;
+	}
+
+	class Resolver : InterfaceResolver
+	{
+		public Type GetImplementationType(Type declaringClass, string fieldName, Type interfaceClass) => interfaceClass == typeof(IShape) ? typeof(Circle) : null;
+	}
+
+	public class XepTests : IDisposable
+	{
+		const string NS = "XEPTESTS";
+		EventPersister xep;
+
+		public XepTests() { Environment.SetEnvironmentVariable("GLOBALS_HOME", AppDomain.CurrentDomain.BaseDirectory); }
+
+		EventPersister Open(bool local, params Type[] schema)
+		{
+			xep = PersisterFactory.CreatePersister();
+			if (local) xep.Connect(NS, "_SYSTEM", "SYS"); else xep.Connect("localhost", 1972, NS, "_SYSTEM", "SYS");
+			if (schema.Length > 0) xep.ImportSchema(schema.Select(t => t.FullName).ToArray());
+			return xep;
+		}
+
+		public void Dispose()
+		{
+			xep?.Close();
+			Fragile.Broken = false;
+			var db = Database.Get(NS);
+			foreach (string g in db.GlobalNames().ToList()) new Session(db).Kill(g);
+		}
+
+		// The server's routines that the tests bring along.
+		[Routine("XepTest", "Twice")]
+		static object Twice(Session s, object[] a) => Convert.ToInt64(a[0]) * 2;
+		[Routine("XepTest", "Note")]
+		static object Note(Session s, object[] a) { s.Set("XepNote", new object[0], a[0]); return null; }
+		[Routine("XepTests.Calc", "Join")]
+		static object Join(Session s, object[] a) => string.Join("-", a);
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void ConnectsWithHandshakeAndCloses(bool local)
+		{
+			Open(local);
+			var field = typeof(EventPersister).GetField("serverLocale", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			Assert.Equal("ISO-8859-1", field.GetValue(xep));
+			Assert.Equal(System.Data.ConnectionState.Open, xep.GetAdoNetConnection().State);
+			xep.Close();
+			Assert.Throws<XEPException>(() => xep.GetEvent(typeof(Reading).FullName));
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void ImportsSchemaReadsMetadataAndDeletesClassAndExtent(bool local)
+		{
+			Open(local);
+			Assert.Equal(new[] { "XepTests.Reading", "XepTests.Person" }, xep.ImportSchema(new[] { typeof(Reading).FullName, typeof(Person).FullName }));
+			Assert.Empty(xep.ImportSchema(typeof(Reading).FullName)); // up to date
+			Assert.Equal("XepTests.ReadingD", xep.GetGlobalName(typeof(Reading).FullName));
+			Event people = xep.GetEvent(typeof(Person).FullName, Event.INDEX_MODE_SYNC);
+			people.Store(new Person { Code = "A", City = "Oslo", Age = 3 });
+			Assert.NotNull(Database.Get(NS).Get("XepTests.PersonI", "ByCity", " Oslo", "A"));
+			xep.DeleteExtent(typeof(Person).FullName);
+			Assert.Null(people.GetObject(new object[] { "A" }));
+			Assert.Null(Database.Get(NS).Get("XepTests.PersonI", "ByCity", " Oslo", "A"));
+			xep.DeleteClass(typeof(Reading).FullName);
+			xep.Close();
+			Open(local);
+			Assert.Throws<XEPException>(() => xep.GetEvent(typeof(Reading).FullName));
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void StoresGetsUpdatesAndDeletesObjects(bool local)
+		{
+			Open(local, typeof(Sample), typeof(Person));
+			Event samples = xep.GetEvent(typeof(Sample).FullName);
+			int[] values = Enumerable.Range(100000, 60).ToArray();
+			var one = new Sample { Name = "one", Values = values };
+			long id = samples.Store(one);
+			Assert.Equal(id, one.Id);
+			var many = new[] { new Sample { Name = "a" }, new Sample { Name = "b" }, new Sample { Name = "c" } };
+			long[] ids = samples.Store(many);
+			Assert.Equal(new[] { id + 1, id + 2, id + 3 }, ids);
+			Assert.Equal(new[] { "a", "b", "c" }, ids.Select(i => ((Sample)samples.GetObject(i)).Name));
+			var back = (Sample)samples.GetObject(id);
+			Assert.Equal(values, back.Values);
+			Assert.Equal(id, back.Id);
+			back.Name = "changed";
+			samples.UpdateObject(id, back);
+			Assert.Equal("changed", ((Sample)samples.GetObject(id)).Name);
+			samples.DeleteObject(id);
+			Assert.Null(samples.GetObject(id));
+
+			Event people = xep.GetEvent(typeof(Person).FullName, Event.INDEX_MODE_SYNC);
+			people.Store(new object[] { new Person { Code = "K1", City = "Rome", Age = 30 }, new Person { Code = "K2", City = "Pisa", Age = 31 } });
+			people.UpdateObject(new object[] { "K2" }, new Person { Code = "K2", City = "Siena", Age = 32 });
+			var p = (Person)people.GetObject(new object[] { "K2" });
+			Assert.Equal(("K2", "Siena", 32), (p.Code, p.City, p.Age));
+			people.DeleteObject(new object[] { "K1" });
+			Assert.Null(people.GetObject(new object[] { "K1" }));
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void QueriesWithParameterNextAllUpdateAndDeleteCurrent(bool local)
+		{
+			Open(local, typeof(Reading));
+			Event ev = xep.GetEvent(typeof(Reading).FullName);
+			ev.Store(Enumerable.Range(1, 12).Select(i => (object)new Reading { Sensor = "s" + i % 2, Level = i }).ToArray());
+			EventQuery<Reading> q = ev.CreateQuery<Reading>("SELECT Sensor FROM XepTests.Reading WHERE Level >= ? AND Sensor = ?");
+			q.AddParameter(9);
+			q.AddParameter("s0");
+			q.Execute();
+			Reading first = q.GetNext();
+			Assert.Equal(10, first.Level);
+			first.Sensor = "moved";
+			q.UpdateCurrent(first);
+			Assert.Equal(new[] { 12 }, q.GetAll().Select(r => r.Level));
+			q.DeleteCurrent();
+			Assert.Null(q.GetNext());
+			q.Close();
+			q = ev.CreateQuery<Reading>("SELECT * FROM XepTests.Reading WHERE Level > ?");
+			q.AddParameter(8);
+			Assert.Equal(new[] { "moved", "s1", "s1" }, q.ExecuteAndFetchAll(3).Select(r => r.Sensor).OrderBy(x => x));
+			q.Close();
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void CallsServerRoutines(bool local)
+		{
+			Open(local);
+			Assert.Equal(42L, Convert.ToInt64(xep.CallFunction("Twice", "XepTest", 21)));
+			xep.CallProcedure("Note", "XepTest", "noted");
+			Assert.Equal("noted", Database.Get(NS).Get("XepNote"));
+			Assert.Equal("a-b", xep.CallClassMethod("XepTests.Calc", "Join", "a", "b"));
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void CommitsAndRollsBackTransactions(bool local)
+		{
+			Open(local, typeof(Sample));
+			Event ev = xep.GetEvent(typeof(Sample).FullName);
+			xep.StartTransaction();
+			long gone = ev.Store(new Sample { Name = "rolled back" });
+			xep.Rollback();
+			xep.StartTransaction();
+			long kept = ev.Store(new Sample { Name = "committed" });
+			xep.Commit();
+			Assert.Null(ev.GetObject(gone));
+			Assert.Equal("committed", ((Sample)ev.GetObject(kept)).Name);
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void ReadsInterfaceFieldThroughResolver(bool local)
+		{
+			Open(local);
+			xep.SetInterfaceResolver(new Resolver());
+			xep.ImportSchema(typeof(Drawing).FullName);
+			Event ev = xep.GetEvent(typeof(Drawing).FullName);
+			long[] ids = ev.Store(new object[] { new Drawing { Title = "d", Shape = new Circle { Radius = 2.5 } } });
+			var back = (Drawing)ev.GetObject(ids[0]);
+			Assert.Equal(2.5, Assert.IsType<Circle>(back.Shape).Radius);
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void ServerRefusalsSurfaceAsXepExceptions(bool local)
+		{
+			Open(local, typeof(Sample), typeof(Person));
+			Assert.Contains("does not exist", Assert.Throws<XEPException>(() => xep.GetEvent(typeof(Drawing).FullName)).Message);
+			Assert.Contains("not found", Assert.Throws<XEPException>(() => xep.GetEvent(typeof(Sample).FullName).DeleteObject(99)).Message);
+			Event people = xep.GetEvent(typeof(Person).FullName, Event.INDEX_MODE_SYNC);
+			people.Store(new Person { Code = "D", City = "X" });
+			Assert.Contains("not unique", Assert.Throws<XEPException>(() => people.Store(new Person { Code = "D", City = "Y" })).Message);
+		}
+
+		[Fact]
+		public void WrappedFailureKeepsItsMessage()
+		{
+			Open(false, typeof(Fragile));
+			Event ev = xep.GetEvent(typeof(Fragile).FullName);
+			long[] ids = ev.Store(new object[] { new Fragile { Name = "f" } });
+			Fragile.Broken = true;
+			var e = Assert.Throws<XEPException>(() => ev.GetObject(ids[0]));
+			Assert.Equal("constructor refused", e.Message);
+		}
+
+		[Theory]
+		[InlineData("Level > ? AND NOT (Sensor = 's1' OR Level = 10)", 9, new[] { 12 })]
+		[InlineData("Sensor LIKE 's%' AND Level <= ?", 2, new[] { 1, 2 })]
+		[InlineData("Sensor IS NULL OR Level <> ?", 1, new[] { 2, 3 })]
+		public void QueryConditionsCompareNumbersByValueAndCombine(string where, int parameter, int[] levels)
+		{
+			Open(false, typeof(Reading));
+			Event ev = xep.GetEvent(typeof(Reading).FullName);
+			int n = levels.Max() > 3 ? 12 : 3;
+			ev.Store(Enumerable.Range(1, n).Select(i => (object)new Reading { Sensor = i == 3 ? null : "s" + i % 2, Level = i }).ToArray());
+			EventQuery<Reading> q = ev.CreateQuery<Reading>("SELECT * FROM XepTests.Reading WHERE " + where);
+			q.AddParameter(parameter);
+			q.Execute();
+			Assert.Equal(levels, q.GetAll().Select(r => r.Level));
+			q.Close();
+		}
+	}
+}
