@@ -344,8 +344,9 @@ namespace InterSystems.Data.CacheClient
 		{
 			lock (Db)
 			{
+				// $INCREMENT is not journaled: a rollback never hands the same number out again.
 				long v = Collation.ToLong(Db.Get(global, subs)) + by;
-				Set(global, subs, v);
+				Db.SetValue(global, Database.Norm(subs), v);
 				return v;
 			}
 		}
