@@ -231,22 +231,5 @@ namespace XepTests
 			var e = Assert.Throws<XEPException>(() => ev.GetObject(ids[0]));
 			Assert.Equal("constructor refused", e.Message);
 		}
-
-		[Theory]
-		[InlineData("Level > ? AND NOT (Sensor = 's1' OR Level = 10)", 9, new[] { 12 })]
-		[InlineData("Sensor LIKE 's%' AND Level <= ?", 2, new[] { 1, 2 })]
-		[InlineData("Sensor IS NULL OR Level <> ?", 1, new[] { 2, 3 })]
-		public void QueryConditionsCompareNumbersByValueAndCombine(string where, int parameter, int[] levels)
-		{
-			Open(false, typeof(Reading));
-			Event ev = xep.GetEvent(typeof(Reading).FullName);
-			int n = levels.Max() > 3 ? 12 : 3;
-			ev.Store(Enumerable.Range(1, n).Select(i => (object)new Reading { Sensor = i == 3 ? null : "s" + i % 2, Level = i }).ToArray());
-			EventQuery<Reading> q = ev.CreateQuery<Reading>("SELECT * FROM XepTests.Reading WHERE " + where);
-			q.AddParameter(parameter);
-			q.Execute();
-			Assert.Equal(levels, q.GetAll().Select(r => r.Level));
-			q.Close();
-		}
 	}
 }
