@@ -64,21 +64,8 @@ namespace InterSystems.Data.CacheClient
 			if (Session != null) Session.Db = CacheClient.Database.Get(databaseName);
 		}
 
-		partial void NewCommand(ref DbCommand command);
-		partial void NewTransaction(IsolationLevel level, ref DbTransaction transaction);
+		protected override DbCommand CreateDbCommand() => throw new NotSupportedException();
 
-		protected override DbCommand CreateDbCommand()
-		{
-			DbCommand c = null;
-			NewCommand(ref c);
-			return c ?? throw new NotSupportedException();
-		}
-
-		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
-		{
-			DbTransaction t = null;
-			NewTransaction(isolationLevel, ref t);
-			return t ?? throw new NotSupportedException();
-		}
+		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => BeginTransaction();
 	}
 }

@@ -56,21 +56,16 @@ namespace InterSystems.Data.CacheClient
 		/// <summary>The engine's string form of a number: no leading zero before the point, no trailing zeros.</summary>
 		public static string Format(object v)
 		{
-			if (v is double d)
+			string r;
+			if (v is double d) r = d.ToString("R", Inv);
+			else if (v is decimal m)
 			{
-				string r = d.ToString("R", Inv);
-				if (r.StartsWith("0.")) r = r.Substring(1); else if (r.StartsWith("-0.")) r = "-" + r.Substring(2);
-				return r;
-			}
-			if (v is decimal m)
-			{
-				string r = m.ToString(Inv);
+				r = m.ToString(Inv);
 				if (r.Contains(".")) r = r.TrimEnd('0').TrimEnd('.');
-				if (r.StartsWith("0.")) r = r.Substring(1); else if (r.StartsWith("-0.")) r = "-" + r.Substring(2);
-				return r;
 			}
-			if (v is byte[] b) return Latin1(b);
-			return Convert.ToString(v, Inv);
+			else return v is byte[] b ? Latin1(b) : Convert.ToString(v, Inv);
+			if (r.StartsWith("0.")) r = r.Substring(1); else if (r.StartsWith("-0.")) r = "-" + r.Substring(2);
+			return r;
 		}
 
 		public static string Latin1(byte[] b) { var c = new char[b.Length]; for (int i = 0; i < b.Length; i++) c[i] = (char)b[i]; return new string(c); }
@@ -274,6 +269,20 @@ namespace InterSystems.Data.CacheClient
 			return path.ToArray();
 		}
 
+		/// <summary>
+		/// $INCREMENT: adds by to the number at the node and returns the sum. It is not journaled, so a rollback never
+		/// hands the same number out again (the id counters of XEP's data globals use it too).
+		/// </summary>
+		public long Increment(string global, object[] subs, long by)
+		{
+			lock (this)
+			{
+				long v = Collation.ToLong(Get(global, subs)) + by;
+				SetValue(global, Norm(subs), v);
+				return v;
+			}
+		}
+
 		public IEnumerable<string> GlobalNames() { lock (this) return globals.Keys.ToList(); }
 
 		internal void SetValue(string global, object[] subs, object value) { lock (this) { Node n = Find(global, subs, true); n.Val = value; n.Has = true; } }
@@ -340,24 +349,15 @@ namespace InterSystems.Data.CacheClient
 
 		public void KillNode(string global, params object[] subs) { subs = Database.Norm(subs); Journal(global, subs); Db.KillValue(global, subs); }
 
-		public long Increment(string global, object[] subs, long by)
-		{
-			lock (Db)
-			{
-				// $INCREMENT is not journaled: a rollback never hands the same number out again.
-				long v = Collation.ToLong(Db.Get(global, subs)) + by;
-				Db.SetValue(global, Database.Norm(subs), v);
-				return v;
-			}
-		}
-
 		public void Start() => Level++;
 
 		public void Commit()
 		{
 			if (Level == 0) throw new CacheError("<COMMAND>");
 			Level--;
-			foreach (var u in journal.ToArray()) if (u.Level > Level) { journal.Remove(u); if (Level > 0) journal.Add(new Undo { Db = u.Db, Global = u.Global, Subs = u.Subs, Tree = u.Tree, Level = Level }); }
+			// the committed level's undo entries now belong to the level around it (none at the outermost)
+			for (int i = journal.Count - 1; i >= 0; i--)
+				if (journal[i].Level > Level) { Undo u = journal[i]; u.Level = Level; if (Level == 0) journal.RemoveAt(i); else journal[i] = u; }
 			if (Level == 0) EndLocks();
 		}
 

@@ -44,6 +44,28 @@ namespace InterSystems.Data.CacheClient
 
 		static string Str(short* s, int len) => s == null ? "" : new string((char*)s, 0, len);
 
+		static byte[] Copy(byte* b, int len)
+		{
+			var v = new byte[len];
+			if (len > 0) Marshal.Copy((IntPtr)b, v, 0, len);
+			return v;
+		}
+
+		/// <summary>A value's bytes: bytes (and value lists) as they are, anything else as its string in 8 bits.</summary>
+		static byte[] BytesOf(object v) => v as byte[] ?? Collation.Bytes(Collation.Format(v));
+
+		/// <summary>A whole number that fits in 32 bits as an int, which the caller reads as the engine's 4-byte integer.</summary>
+		static object Narrow(object v) => v is long l && l >= int.MinValue && l <= int.MaxValue ? (object)(int)l : v;
+
+		/// <summary>Loads data into an existing value list, to be read from its first item.</summary>
+		static int Reuse(long listImpl, byte[] data)
+		{
+			VL l = H<VL>(listImpl);
+			l.Data = data.ToList();
+			l.Pos = 0;
+			return 1;
+		}
+
 		static IntPtr Out(byte[] b)
 		{
 			if (b.Length + 2 > bufferSize)
@@ -121,7 +143,7 @@ namespace InterSystems.Data.CacheClient
 		{
 			object v = Value(H<NRef>(impl));
 			if (v == null) return null;
-			byte[] b = v as byte[] ?? Collation.Bytes(Collation.Format(v));
+			byte[] b = BytesOf(v);
 			*len = b.Length;
 			return (byte*)Out(b);
 		}
@@ -129,19 +151,13 @@ namespace InterSystems.Data.CacheClient
 		public static long NodeReference_getListDotNetImpl(long impl)
 		{
 			object v = Value(H<NRef>(impl));
-			return v == null ? 0 : Add(new VL { Data = ListBytes(v).ToList() });
+			return v == null ? 0 : Add(new VL { Data = BytesOf(v).ToList() });
 		}
-
-		static byte[] ListBytes(object v) => v as byte[] ?? Collation.Bytes(Collation.Format(v));
 
 		public static int NodeReference_getListReuseDotNetImpl(long impl, long listImpl)
 		{
 			object v = Value(H<NRef>(impl));
-			if (v == null) return 0;
-			VL l = H<VL>(listImpl);
-			l.Data = ListBytes(v).ToList();
-			l.Pos = 0;
-			return 1;
+			return v == null ? 0 : Reuse(listImpl, BytesOf(v));
 		}
 
 		public static int NodeReference_getIntDotNetImpl(long impl) => (int)Collation.ToLong(Defined(H<NRef>(impl)));
@@ -153,20 +169,14 @@ namespace InterSystems.Data.CacheClient
 		public static void NodeReference_setLongDotNetImpl(long impl, long l) => Set(H<NRef>(impl), l);
 		public static void NodeReference_setDoubleDotNetImpl(long impl, double d) => Set(H<NRef>(impl), d);
 
-		public static void NodeReference_setBytesDotNetImpl(long impl, byte* b, int len)
-		{
-			var v = new byte[len];
-			if (len > 0) Marshal.Copy((IntPtr)b, v, 0, len);
-			Set(H<NRef>(impl), v);
-		}
+		public static void NodeReference_setBytesDotNetImpl(long impl, byte* b, int len) => Set(H<NRef>(impl), Copy(b, len));
 
-		// The record store of XEP: the bytes set at the subnode numbered by the node's counter (see ApiXep.NewIds).
+		// The record store of XEP: the bytes set at the subnode numbered by the node's counter (Database.Increment).
 		public static long NodeReference_setNextSubNodeBytesDotNetImpl(long impl, byte* b, int len)
 		{
 			NRef r = H<NRef>(impl);
-			var v = new byte[len];
-			if (len > 0) Marshal.Copy((IntPtr)b, v, 0, len);
-			long id = ApiXep.NewIds(Db(r), r.Name, Subs(r), 1);
+			byte[] v = Copy(b, len);
+			long id = Db(r).Increment(r.Name, Subs(r), 1);
 			r.Subs.Add(id);
 			try { Set(r, v); } finally { r.Subs.RemoveAt(r.Subs.Count - 1); }
 			return id;
@@ -210,9 +220,7 @@ namespace InterSystems.Data.CacheClient
 
 		public static long NodeReference_getObjectSubscriptDotNetImpl(long impl, int subscrNum, int* retLen, int* typeCode, double* doubleVal)
 		{
-			object s = Sub(impl, subscrNum);
-			if (s is long l && l >= int.MinValue && l <= int.MaxValue) s = (int)l;
-			return ObjectOf(s, retLen, typeCode, doubleVal);
+			return ObjectOf(Narrow(Sub(impl, subscrNum)), retLen, typeCode, doubleVal);
 		}
 
 		public static void NodeReference_killDotNetImpl(long impl)
@@ -232,7 +240,7 @@ namespace InterSystems.Data.CacheClient
 		public static long NodeReference_incrementDotNetImpl(long impl, int num)
 		{
 			NRef r = H<NRef>(impl);
-			return C(r).S.Increment(r.Name, Subs(r), num);
+			return C(r).S.Db.Increment(r.Name, Subs(r), num);
 		}
 
 		static short* Order(long impl, int* stringLen, int dir)
@@ -320,7 +328,7 @@ namespace InterSystems.Data.CacheClient
 				switch (argTypes[i])
 				{
 					case ARG_STRING: a[i] = Str((short*)v[i], argLengths[i]); break;
-					case ARG_BYTES: a[i] = new byte[argLengths[i]]; Marshal.Copy((IntPtr)v[i], (byte[])a[i], 0, argLengths[i]); break;
+					case ARG_BYTES: a[i] = Copy((byte*)v[i], argLengths[i]); break;
 					case ARG_INT: a[i] = *(int*)(v + i); break;
 					case ARG_LONG: a[i] = v[i]; break;
 					case ARG_DOUBLE: a[i] = *(double*)(v + i); break;
@@ -340,9 +348,9 @@ namespace InterSystems.Data.CacheClient
 				case double d: *returnType = IEEE_DBL; *returnDouble = d; return 0;
 			}
 			*returnType = WSTRING;
-			if (returnOption == RETURN_LIST) return Add(new VL { Data = ListBytes(r ?? "").ToList() });
+			if (returnOption == RETURN_LIST) return Add(new VL { Data = BytesOf(r ?? "").ToList() });
 			if (returnOption != RETURN_BYTES) return (long)Out(Collation.Format(r ?? ""), returnLength);
-			byte[] b = ListBytes(r ?? "");
+			byte[] b = BytesOf(r ?? "");
 			*returnLength = b.Length;
 			return (long)Out(b);
 		}
@@ -379,12 +387,7 @@ namespace InterSystems.Data.CacheClient
 		public static void ValueList_appendDoubleDotNetImpl(long impl, double val) => ListCodec.Add(H<VL>(impl).Data, val);
 		public static void ValueList_appendDecimalDotNetImpl(long impl, long unscaledValue, int scale) => ListCodec.AddDecimal(H<VL>(impl).Data, unscaledValue, scale);
 
-		public static void ValueList_appendBytesDotNetImpl(long impl, byte* val, int len)
-		{
-			var b = new byte[len];
-			if (len > 0) Marshal.Copy((IntPtr)val, b, 0, len);
-			ListCodec.Add(H<VL>(impl).Data, b);
-		}
+		public static void ValueList_appendBytesDotNetImpl(long impl, byte* val, int len) => ListCodec.Add(H<VL>(impl).Data, Copy(val, len));
 
 		public static void ValueList_appendListDotNetImpl(long impl, long listImpl) => ListCodec.Add(H<VL>(impl).Data, H<VL>(listImpl).Data.ToArray());
 		public static void ValueList_appendNullDotNetImpl(long impl) => ListCodec.Add(H<VL>(impl).Data, null);
@@ -426,15 +429,14 @@ namespace InterSystems.Data.CacheClient
 		{
 			if (v == null) { *lenOrScale = -1; return null; }
 			string s = v as string;
-			decimal m = 0;
-			if (s == null) m = Convert.ToDecimal(v);
-			int[] bits = decimal.GetBits(m);
-			if (s == null && (bits[2] != 0 || bits[1] < 0)) s = m.ToString(System.Globalization.CultureInfo.InvariantCulture);
-			if (s != null) { *lenOrScale = s.Length; return (byte*)Out(Collation.Bytes(s)); }
-			long mant = ((long)bits[1] << 32) | (uint)bits[0];
-			*unscaledValue = m < 0 ? -mant : mant;
-			*lenOrScale = (bits[3] >> 16) & 0xFF;
-			return null;
+			if (s == null)
+			{
+				decimal m = Convert.ToDecimal(v);
+				if (ListCodec.Split(m, out long unscaled, out int scale)) { *unscaledValue = unscaled; *lenOrScale = scale; return null; }
+				s = m.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			}
+			*lenOrScale = s.Length;
+			return (byte*)Out(Collation.Bytes(s));
 		}
 
 		public static byte* ValueList_getNextBytesDotNetImpl(long impl, int* len)
@@ -455,11 +457,7 @@ namespace InterSystems.Data.CacheClient
 		public static int ValueList_getNextListReuseDotNetImpl(long impl, long reuseListImpl)
 		{
 			Next(impl, out byte[] data, out _);
-			if (data == null) return 0;
-			VL l = H<VL>(reuseListImpl);
-			l.Data = data.ToList();
-			l.Pos = 0;
-			return 1;
+			return data == null ? 0 : Reuse(reuseListImpl, data);
 		}
 
 		public static long ValueList_getNextObjectDotNetImpl(long impl, int returnBytes, int* retLen, int* typeCode, double* doubleVal)
@@ -475,7 +473,7 @@ namespace InterSystems.Data.CacheClient
 					*typeCode = f == null ? FLOAT : HFLOAT;
 					return f == null ? unscaled : (long)f;
 			}
-			return ObjectOf(v is long l && l >= int.MinValue && l <= int.MaxValue ? (int)l : v, retLen, typeCode, doubleVal);
+			return ObjectOf(Narrow(v), retLen, typeCode, doubleVal);
 		}
 
 		public static void ValueList_skipNextDotNetImpl(long impl, int count) { for (int i = 0; i < count; i++) Next(impl, out _, out _); }

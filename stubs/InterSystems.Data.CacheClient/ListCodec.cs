@@ -28,10 +28,8 @@ namespace InterSystems.Data.CacheClient
 				case long l: AddInt(o, l); return;
 				case double d: Item(o, Double, BitConverter.GetBytes(d)); return;
 				case decimal m:
-					int[] bits = decimal.GetBits(m);
-					if (bits[2] != 0 || bits[1] < 0) { Add(o, Collation.Format(m)); return; }
-					long mant = ((long)bits[1] << 32) | (uint)bits[0];
-					AddDecimal(o, m < 0 ? -mant : mant, (bits[3] >> 16) & 0xFF);
+					if (Split(m, out long unscaled, out int scale)) AddDecimal(o, unscaled, scale);
+					else Add(o, Collation.Format(m));
 					return;
 				case byte[] b: Item(o, Ascii, b); return;
 				case IEnumerable<object> list: Item(o, Ascii, Encode(list)); return;
@@ -42,6 +40,16 @@ namespace InterSystems.Data.CacheClient
 					return;
 			}
 			Add(o, Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>A decimal as unscaled value and scale (m = unscaled / 10^scale); false when the unscaled value needs more than 63 bits.</summary>
+		public static bool Split(decimal m, out long unscaled, out int scale)
+		{
+			int[] bits = decimal.GetBits(m);
+			long mant = ((long)bits[1] << 32) | (uint)bits[0];
+			unscaled = m < 0 ? -mant : mant;
+			scale = (bits[3] >> 16) & 0xFF;
+			return bits[2] == 0 && bits[1] >= 0;
 		}
 
 		public static void AddInt(List<byte> o, long v) => Item(o, v < 0 ? NegInt : PosInt, IntBytes(v));

@@ -128,20 +128,6 @@ namespace InterSystems.Data.CacheClient
 		static string Missing(object[] a) => "Class '" + Str(a, 0) + "' does not exist";
 		static string NotFound(XepClass c, object[] a) => "Object to load not found, class '" + c.Name + "', ID '" + Str(a, 1) + "'";
 
-		/// <summary>
-		/// Numbers ids from the counter at a node (the root of a data global): the last of count new ids. Like $INCREMENT
-		/// the counter is outside transactions, so an id given out is never given again after a rollback.
-		/// </summary>
-		internal static long NewIds(Database db, string global, object[] subs, int count)
-		{
-			lock (db)
-			{
-				long last = Collation.ToLong(db.Get(global, subs)) + count;
-				db.SetValue(Database.CheckName(global), Database.Norm(subs), last);
-				return last;
-			}
-		}
-
 		[Routine(Routine, "Handshake")]
 		static object Handshake(Session s, object[] a) => Str(a, 0) + ":1:ISO-8859-1";
 
@@ -245,7 +231,7 @@ namespace InterSystems.Data.CacheClient
 		{
 			XepClass c = XepClass.Get(s.Db, Str(a, 0));
 			if (c == null) return -1L;
-			long id = NewIds(s.Db, c.DataGlobal, new object[0], 1);
+			long id = s.Db.Increment(c.DataGlobal, new object[0], 1);
 			Store(s, c, new object[] { id }, Bytes(a, 1));
 			return id;
 		}

@@ -28,8 +28,6 @@ namespace InterSystems.Data.CacheClient
 
 		public new CacheTransaction BeginTransaction() => new CacheTransaction(Session);
 
-		partial void NewTransaction(System.Data.IsolationLevel level, ref System.Data.Common.DbTransaction transaction) => transaction = BeginTransaction();
-
 		public void xepCall(byte[] buffer, int length) => Xep(buffer, length);
 		public byte[] xepCallReturn(byte[] buffer, int length) => (byte[])Xep(buffer, length);
 		public int xepCallError(byte[] buffer, int length) => (int)Xep(buffer, length);
@@ -60,7 +58,7 @@ namespace InterSystems.Data.CacheClient
 					object[] subs = Ref(Encoding.UTF8.GetString(b, 14, p4), out string global);
 					byte[] rec = ListCodec.Slice(b, 14 + p4, p8);
 					if (function == 'I') { s.Set(global, subs, rec); return null; }
-					long id = ApiXep.NewIds(s.Db, global, new object[0], 1);
+					long id = s.Db.Increment(global, new object[0], 1);
 					s.Set(global, new object[] { id }, rec);
 					return ListCodec.Encode(new object[] { id });
 				}
@@ -73,7 +71,7 @@ namespace InterSystems.Data.CacheClient
 				case 'B':
 				{
 					Ref(Encoding.UTF8.GetString(b, 14, p4), out string global);
-					long last = ApiXep.NewIds(s.Db, global, new object[0], p8), first = last - p8 + 1;
+					long last = s.Db.Increment(global, new object[0], p8), first = last - p8 + 1;
 					for (int i = 0, pos = 14 + p4; i < p8; i++) s.Set(global, new object[] { first + i }, Piece(b, ref pos));
 					return ListCodec.Encode(new object[] { first, first + p8 });
 				}
@@ -84,7 +82,7 @@ namespace InterSystems.Data.CacheClient
 					XepClass c = XepClass.Get(s.Db, Encoding.UTF8.GetString(Piece(b, ref pos))) ?? throw new CacheError("<CLASS DOES NOT EXIST>");
 					for (int i = 0; i < p8; i++)
 					{
-						object[] subs = p4 == 1 ? Ref("^(" + Encoding.UTF8.GetString(Piece(b, ref pos)) + ")", out _) : new object[] { ApiXep.NewIds(s.Db, c.DataGlobal, new object[0], 1) };
+						object[] subs = p4 == 1 ? Ref("^(" + Encoding.UTF8.GetString(Piece(b, ref pos)) + ")", out _) : new object[] { s.Db.Increment(c.DataGlobal, new object[0], 1) };
 						s.Set(c.DataGlobal, subs, Piece(b, ref pos));
 					}
 					return null;

@@ -89,7 +89,7 @@ namespace InterSystems.Data.CacheClient
 			if (m.Groups[2].Success)
 			{
 				var where = new Condition(m.Groups[2].Value, parameters).Parse();
-				rows = rows.Where(r => where(col => cls.Column(col, r.Key, r.Value))).ToList();
+				rows = rows.Where(r => where(col => cls.Column(col, r.Key, r.Value)));
 			}
 			var list = rows.ToList();
 			if (m.Groups[3].Success)

@@ -11,14 +11,13 @@ namespace RalreTra.Engine.Data.Schema
 {
     public static class IndexSchema
     {
-        public static string Script
+        public static readonly string Script = ReadScript();
+
+        private static string ReadScript()
         {
-            get
+            using (StreamReader reader = new StreamReader(typeof(IndexSchema).Assembly.GetManifestResourceStream("RalreTra.Engine.Data.Schema.IndexSchema.sql")))
             {
-                using (StreamReader reader = new StreamReader(typeof(IndexSchema).Assembly.GetManifestResourceStream("RalreTra.Engine.Data.Schema.IndexSchema.sql")))
-                {
-                    return reader.ReadToEnd();
-                }
+                return reader.ReadToEnd();
             }
         }
 
