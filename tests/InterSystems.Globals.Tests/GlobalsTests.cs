@@ -134,13 +134,24 @@ namespace InterSystems.Globals.Tests
 			Assert.Null(n.NextNodeSubscripts("b"));
 		}
 
-		[Fact]
-		public void NodeSubscriptsKeepCommasInsideQuotes()
+		// The engine writes a quote inside a string subscript twice and leaves commas inside quotes alone.
+		[Theory]
+		[InlineData(Plain)]
+		[InlineData(Threaded)]
+		public void NodeWalkReturnsQuotedSubscriptsAsStored(int model)
 		{
-			NodeReference n = Connect(Plain).CreateNodeReference("t");
-			n.Set("v", "a,b", 1);
-			Assert.Equal(new object[] { "a,b", "1" }, n.NextNodeSubscripts(""));
-			Assert.Equal(new object[] { "a,b", "1" }, n.PreviousNodeSubscripts("z"));
+			NodeReference n = Connect(model).CreateNodeReference("t");
+			var nodes = new[] { new object[] { "a", 1 }, new object[] { "say \"hi\"", 2 }, new object[] { "x,\"y\",z", "q\"\"" }, new object[] { "z", 3 } };
+			foreach (object[] s in nodes) n.Set(string.Join("/", s), s);
+			nodes = nodes.Select(s => s.Select(x => (object)x.ToString()).ToArray()).ToArray();
+			var walked = new System.Collections.Generic.List<object[]>();
+			for (object[] s = n.NextNodeSubscripts(""); s != null && walked.Count < 10; s = n.NextNodeSubscripts(s))
+			{
+				walked.Add(s);
+				Assert.Equal(string.Join("/", s), n.GetString(s));
+			}
+			Assert.Equal(nodes, walked);
+			Assert.Equal(nodes[2], n.PreviousNodeSubscripts("z"));
 		}
 
 		[Fact]

@@ -1583,7 +1583,7 @@ namespace InterSystems.Globals
 				idx2 = IndexOfUnquoted( refString, (char)endSubscriptIDX, idx );
 				if( refString[idx] == '\"' && refString[idx2 - 1] == '\"' )
 				{
-					retValue[idx3] = (Object)refString.Substring( idx + 1, idx2 - idx - 2 );
+					retValue[idx3] = (Object)refString.Substring( idx + 1, idx2 - idx - 2 ).Replace( "\"\"", "\"" );
 				} else
 				{
 					retValue[idx3] = (Object)refString.Substring( idx, idx2 - idx );
