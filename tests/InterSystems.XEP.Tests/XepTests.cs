@@ -174,6 +174,22 @@ namespace XepTests
 		}
 
 		[Theory, InlineData(false), InlineData(true)]
+		public void ParallelStoreKeepsEachRecordUnderItsOwnId(bool local)
+		{
+			Open(local, typeof(Person), typeof(Sample));
+			Person[] ps = Enumerable.Range(1, 11).Select(i => new Person { Code = "P-" + i, City = "c" + i, Age = i }).ToArray();
+			xep.GetEvent(typeof(Person).FullName, Event.INDEX_MODE_SYNC).ParallelStore(ps, 4);
+			Event people = xep.GetEvent(typeof(Person).FullName, Event.INDEX_MODE_SYNC);
+			Assert.All(ps, p => Assert.Equal(p.City + "/" + p.Age, people.GetObject(new object[] { p.Code }) is Person b ? b.City + "/" + b.Age : null));
+			if (!local) return; // a remote bulk store hands back no generated ids
+			Sample[] ss = Enumerable.Range(1, 11).Select(i => new Sample { Name = "s" + i }).ToArray();
+			xep.GetEvent(typeof(Sample).FullName).ParallelStore(ss, 3);
+			Event samples = xep.GetEvent(typeof(Sample).FullName);
+			Assert.Equal(ss.Length, ss.Select(x => x.Id).Distinct().Count());
+			Assert.All(ss, x => Assert.Equal(x.Name, ((Sample)samples.GetObject(x.Id.Value)).Name));
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
 		public void CallsServerRoutines(bool local)
 		{
 			Open(local);

@@ -569,9 +569,10 @@ namespace InterSystems.XEP
         /* This is a non-transactional method used to take advantage of multiple cores through
          * multi-threading. The inputted object array is divided into splitFactor - 1 partitions.
          * Each partition is serialized by a separate task (serializeTask), which places each
-         * serialized object on a concurrent queue. A single store task takes serialized objects
-         * off the front of the queue and stores them, then writes the created id into the
-         * GeneratedKeyField of the object if it exists.
+         * serialized object on a concurrent queue, or into a concurrent map under its object when
+         * the class has ids. A single store task takes the serialized objects in turn and stores
+         * them, then writes the created id into the GeneratedKeyField of the object it was
+         * serialized from if it exists.
          * 
          * Lastly, in the main thread we wait until all tasks are complete before returning control
          * to the user. Ensures objects are stored *before* return from the parallel method and
@@ -593,6 +594,7 @@ namespace InterSystems.XEP
                 return;
             }
 
+            parallelInsertQueue = classInfo.idKeys == null && classInfo.generatedKeyField == null ? new ConcurrentQueue<byte[]>() : null;
             int start = 0;
             int numIndicesPerSerializeTask = objects.Length / (splitFactor - 1);
             int end = numIndicesPerSerializeTask - 1;
@@ -630,16 +632,23 @@ namespace InterSystems.XEP
         internal ConcurrentQueue<byte[]> parallelInsertQueue = new ConcurrentQueue<byte[]>();
         internal ConcurrentDictionary<Object, byte[]> parallelInsertMap = new ConcurrentDictionary<Object, byte[]>();
 
+        // The serialized record of obj, the next object to store: off the queue, or from the map when ids are kept.
+        internal bool takeRecord(Object obj, out byte[] ba)
+        {
+            return parallelInsertQueue != null ? parallelInsertQueue.TryDequeue(out ba) : parallelInsertMap.TryRemove(obj, out ba);
+        }
+
         internal void runStoreTask(object[] objects, ClassInfo classInfo)
         {
             int count = objects.Length;
             while (true)
             {
                 byte[] ba;
-                if (parallelInsertQueue.TryDequeue(out ba))
+                Object obj = objects[objects.Length - count];
+                if (takeRecord(obj, out ba))
                 {
                     count--;
-                    if (classInfo.idKeys == null)
+                    if (classInfo.idKeys == null || classInfo.generatedKeyField != null)
                     {
                         long newId;
                         if (indexMode == INDEX_MODE_SYNC && classInfo.indexCount > 0)
@@ -654,7 +663,7 @@ namespace InterSystems.XEP
                         {
                             try
                             {
-                                classInfo.generatedKeyField.SetValue(objects[count], newId);
+                                classInfo.generatedKeyField.SetValue(obj, newId);
                             }
                             catch (Exception e)
                             {
@@ -664,7 +673,7 @@ namespace InterSystems.XEP
                     }
                     else
                     {
-                        Object[] ids = TypeMap.getIdValues(objects[count], classInfo, true);
+                        Object[] ids = TypeMap.getIdValues(obj, classInfo, true);
                         if (indexMode == INDEX_MODE_SYNC && classInfo.indexCount > 0)
                         {
                             XEP.Internal.VList idValues = persister.getList();
@@ -709,11 +718,11 @@ namespace InterSystems.XEP
             persister.recycleList(vList);
         }
 
-        internal void runBulkStoreTask(int idKeyType, ClassInfo classInfo, int objectCount)
+        internal void runBulkStoreTask(int idKeyType, ClassInfo classInfo, object[] objects)
         {
             int count = 0;
             int offset = 0;
-            int countRemaining = objectCount;
+            int countRemaining = objects.Length;
             byte[] globalNameBytes = Util.ToByteArray(classInfo.cosClassName);
             int globalNameLength = globalNameBytes.Length;
             lock (Util.buffer)
@@ -721,31 +730,33 @@ namespace InterSystems.XEP
                 offset = Util.set4ByteInt(globalNameLength, offset);
                 Array.Copy(globalNameBytes, 0, Util.buffer, offset, globalNameLength);
                 offset += globalNameLength;
-                if (idKeyType != RemoteEvent.USER_KEYS)
+                byte[] ba;
+                while (true)
                 {
-                    byte[] ba;
-                    while (true)
+                    Object obj = objects[objects.Length - countRemaining];
+                    if (takeRecord(obj, out ba))
                     {
-                        if (parallelInsertQueue.TryDequeue(out ba))
+                        countRemaining--;
+                        count++;
+                        if (ba.Length != 0)
                         {
-                            countRemaining--;
-                            count++;
-                            if (ba.Length != 0)
+                            if (idKeyType == RemoteEvent.USER_KEYS)
                             {
-                                int actualLen = ba.Length;
-                                offset = Util.set4ByteInt(actualLen, offset);
-                                Array.Copy(ba, 0, Util.buffer, offset, actualLen);
-                                offset += actualLen;
+                                offset = RemoteEvent.writeIdKeys(obj, classInfo, offset);
                             }
-                            if (offset > MAX_BUFFER_SIZE)
-                            {
-                                offset = ((RemoteEvent)this).flushBuffer(count, offset, idKeyType, globalNameBytes, globalNameLength);
-                                count = 0;
-                            }
-                            if (countRemaining == 0)
-                            {
-                                break;
-                            }
+                            int actualLen = ba.Length;
+                            offset = Util.set4ByteInt(actualLen, offset);
+                            Array.Copy(ba, 0, Util.buffer, offset, actualLen);
+                            offset += actualLen;
+                        }
+                        if (offset > MAX_BUFFER_SIZE)
+                        {
+                            offset = ((RemoteEvent)this).flushBuffer(count, offset, idKeyType, globalNameBytes, globalNameLength);
+                            count = 0;
+                        }
+                        if (countRemaining == 0)
+                        {
+                            break;
                         }
                     }
                 }

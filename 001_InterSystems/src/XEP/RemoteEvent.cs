@@ -83,6 +83,15 @@ namespace InterSystems.XEP
 			str += "\"" + idKeys[idKeys.Length - 1].ToString().Replace("\"", "\"\"") + "\"";
 			return str;
 		}
+		// Writes the user key of obj into Util.buffer at offset, ahead of its record in a bulk store.
+		internal static int writeIdKeys(object obj, ClassInfo classInfo, int offset)
+		{
+			string str = getIdKeysAsString(TypeMap.getIdValues(obj, classInfo, false));
+			int strLength = str.Length;
+			offset = Util.set4ByteInt(strLength, offset);
+			System.Array.Copy(Util.ToByteArray(str), 0, Util.buffer, offset, strLength);
+			return offset + strLength;
+		}
 		internal void bulkStore(object[] objects, int splitFactor)
 		{
 			if (splitFactor <= 2)
@@ -111,6 +120,7 @@ namespace InterSystems.XEP
 			{
 				parallelInsertMap = new System.Collections.Concurrent.ConcurrentDictionary<object,
 					byte[]>();
+				parallelInsertQueue = null;
 			}
 			else
 			{
@@ -128,10 +138,10 @@ namespace InterSystems.XEP
 			if (i < objects.Length)
 			{
 				tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => runSerializeTask(objects
-					, classInfo, i, objects.Length)));
+					, classInfo, i, objects.Length - 1)));
 			}
 			tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => runBulkStoreTask(idKeyType
-				, classInfo, objects.Length)));
+				, classInfo, objects)));
 			while (tasks.Count > 0)
 			{
 				for (int j = 0; j < tasks.Count; j++)
@@ -287,11 +297,7 @@ namespace InterSystems.XEP
 					{
 						if (idKeyType == USER_KEYS)
 						{
-							string str = getIdKeysAsString(TypeMap.getIdValues(obj, classInfo, false));
-							int strLength = str.Length;
-							bufLen = Util.set4ByteInt(strLength, bufLen);
-							System.Array.Copy(Util.ToByteArray(str), 0, Util.buffer, bufLen, strLength);
-							bufLen += strLength;
+							bufLen = writeIdKeys(obj, classInfo, bufLen);
 						}
 						bufLen = Util.set4ByteInt(len, bufLen);
 						System.Array.Copy(list.data, 0, Util.buffer, bufLen, len);
