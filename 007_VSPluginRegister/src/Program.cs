@@ -63,11 +63,15 @@ namespace VSPluginRegister
             }
             catch (Exception ex)
             {
-                m_log.WriteLine(ex.ToString());
+                if (m_log == null)
+                    Console.WriteLine(ex.ToString());
+                else
+                    m_log.WriteLine(ex.ToString());
             }
             finally
             {
-                m_log.Close();
+                if (m_log != null)
+                    m_log.Close();
             }
         }
 
@@ -227,9 +231,9 @@ namespace VSPluginRegister
                 key = string.Format(key, @"", VSVersion);
             }
 
+            Microsoft.Win32.RegistryKey envKey = null;
             try
             {
-                Microsoft.Win32.RegistryKey envKey;
                 // open the key and get the install directory
                 envKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key);
                 if (envKey == null) m_log.WriteLine("Product not installed");
@@ -242,14 +246,19 @@ namespace VSPluginRegister
 
                     if (!string.IsNullOrEmpty(path))
                     {
-                        System.Diagnostics.Process p = System.Diagnostics.Process.Start(path, args);
-                        p.WaitForExit();
+                        using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(path, args))
+                            p.WaitForExit();
                     }
                 }
             }
             catch (Exception ex)
             {
                 m_log.WriteLine("Exception while resettign the Development Environment:\n" + ex.Message);
+            }
+            finally
+            {
+                if (envKey != null)
+                    envKey.Close();
             }
         }
 
@@ -402,7 +411,8 @@ namespace VSPluginRegister
             catch { }
             try
             {
-                Microsoft.Win32.Registry.LocalMachine.OpenSubKey(menuKey, true).DeleteValue(packageCode);
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(menuKey, true))
+                    key.DeleteValue(packageCode);
             }
             catch { }
             m_log.WriteLine("Complete...\n");

@@ -115,9 +115,9 @@ namespace RalreTra.Setup
             string[] subKeys = key.GetSubKeyNames();
             foreach (string guidKey in subKeys)
             {
+                RegistryKey idKey = null;
                 try
                 {
-                    RegistryKey idKey;
                     if (propSK != null)
                     {
                         idKey = key.OpenSubKey(guidKey + "\\" + propSK);
@@ -162,6 +162,13 @@ namespace RalreTra.Setup
                 {
                     m_prog.LogWrite(e.Message);
                     //eat - bad keys.
+                }
+                finally
+                {
+                    if (idKey != null)
+                    {
+                        idKey.Close();
+                    }
                 }
             }
         }

@@ -143,6 +143,10 @@ namespace RalreTra.Setup
                     {
                         LogWrite(e.Message);
                     }
+                    finally
+                    {
+                        sc.Dispose();
+                    }
                 }
                 ));
 
@@ -192,7 +196,14 @@ namespace RalreTra.Setup
             }
             catch (Exception e)
             {
-                LogWrite(e.ToString());
+                if (m_context == null || m_context.Log == null)
+                {
+                    Console.WriteLine(e.ToString());
+                }
+                else
+                {
+                    LogWrite(e.ToString());
+                }
             }
         }
 

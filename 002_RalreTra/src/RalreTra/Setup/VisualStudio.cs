@@ -258,9 +258,10 @@ namespace RalreTra.Setup
             }
 
             // Create the package
+            RegistryKey reg = null;
             try
             {
-                RegistryKey reg = Registry.LocalMachine.OpenSubKey(prodKey);
+                reg = Registry.LocalMachine.OpenSubKey(prodKey);
                 // A missing key means this version isn't on the machine; the reset is skipped and
                 // Install moves on.
                 if (reg == null)
@@ -278,7 +279,10 @@ namespace RalreTra.Setup
 
                 if (!string.IsNullOrEmpty(strPath))
                 {
-                    Process.Start(strPath, args).WaitForExit();
+                    using (Process p = Process.Start(strPath, args))
+                    {
+                        p.WaitForExit();
+                    }
                 }
 
                 // devenv.exe /setup
@@ -288,6 +292,13 @@ namespace RalreTra.Setup
                 // Only the message is logged, and the method returns normally, so later versions
                 // are still processed.
                 m_prog.LogWrite("Exception while resettign the Development Environment:\n" + ex.Message);
+            }
+            finally
+            {
+                if (reg != null)
+                {
+                    reg.Close();
+                }
             }
         }
 
@@ -441,9 +452,10 @@ namespace RalreTra.Setup
 
             try
             {
-                RegistryKey reg = Registry.LocalMachine.OpenSubKey(menuKey, true);
-                reg.DeleteValue(packageCode);
-                reg.Close();
+                using (RegistryKey reg = Registry.LocalMachine.OpenSubKey(menuKey, true))
+                {
+                    reg.DeleteValue(packageCode);
+                }
             }
             catch
             {

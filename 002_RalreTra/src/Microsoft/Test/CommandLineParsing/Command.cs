@@ -50,9 +50,9 @@ namespace Microsoft.Test.CommandLineParsing
                 int commandindex = name.Contains("Command") ? name.LastIndexOf("Command", System.StringComparison.Ordinal) : -1;
                 // Remove truncates from that index to the end, so more than a suffix can go.
                 // "CopyCommand" gives "Copy", "CopyCommandHelper" also gives "Copy",
-                // "CommandLineCommand" gives "CommandLine", and a name without "Command" comes
-                // back unchanged.
-                return commandindex != -1 ? name.Remove(commandindex) : name;
+                // "CommandLineCommand" gives "CommandLine", and a name without "Command", or with
+                // it only at the start such as "CommandLine", comes back unchanged.
+                return commandindex > 0 ? name.Remove(commandindex) : name;
             }
         }
 
