@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -181,6 +183,18 @@ namespace InterSystems.Globals.Tests
 			Assert.Equal(0, back.Length);
 		}
 
+		// A decimal too long for 63 bits comes back from the server as text with a decimal point.
+		[Fact]
+		public void LongDecimalFromTheServerReadsUnderACommaCulture()
+		{
+			NodeReference n = Connect(Plain).CreateNodeReference("t");
+			new Session(Database.Get("TESTS")).Set("t", new object[] { "l" }, ListCodec.Encode(new object[] { 12345678901234567890.5m }));
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try { Assert.Equal(12345678901234567890.5m, n.GetList("l").GetNextDecimal()); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
+		}
+
 		[Fact]
 		public void TransactionsCommitAndRollBack()
 		{
@@ -275,6 +289,8 @@ namespace InterSystems.Globals.Tests
 		{
 			Connection c = Connect(Plain);
 			foreach (string g in new[] { "zeta", "Alpha", "CacheTempX", "%ISCx", "beta" }) c.CreateNodeReference(g).Set(1);
+			var handles = (System.Collections.IDictionary)typeof(Engine).GetField("handles", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			int open = handles.Count;
 			GlobalsDirectory d = c.CreateGlobalsDirectory();
 			var names = new System.Collections.Generic.List<string>();
 			for (string g = d.NextGlobalName(); g.Length > 0; g = d.NextGlobalName()) names.Add(g);
@@ -282,6 +298,20 @@ namespace InterSystems.Globals.Tests
 			Assert.Equal("beta", d.PreviousGlobalName("zeta"));
 			d.Close();
 			Assert.DoesNotContain(Database.Get("TESTS").GlobalNames(), g => g.StartsWith("%ISCGD"));
+			Assert.Equal(open, handles.Count);
+			object conn = handles[typeof(Connection).GetField("__impl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c)];
+			Assert.Empty(((Database)conn.GetType().GetField("Private").GetValue(conn)).GlobalNames());
+		}
+
+		// The in-process stream frees its buffers on Close; Dispose closes it again.
+		[Fact]
+		public void InProcessStreamClosesTwiceSafely()
+		{
+			Assembly a = typeof(Connection).Assembly;
+			object socket = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(a.GetType("InterSystems.Globals.Util.SingleProcessSocket"));
+			var stream = (Stream)Activator.CreateInstance(a.GetType("InterSystems.Globals.Util.SingleProcessStream"), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { socket }, null);
+			stream.Close();
+			stream.Dispose();
 		}
 	}
 }

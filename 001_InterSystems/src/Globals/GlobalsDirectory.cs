@@ -309,9 +309,12 @@ public virtual void Close()
     lock(SyncLock) {
     if (!__closed) {
       __closed = true;
-      __ppgRef.SetSubscriptCount(0);
-      __ppgRef.Kill();
-      __ppgRef.Close();
+      __allGlobals.SetSubscriptCount(0);
+      __allGlobals.Kill();
+      __allGlobals.Close();
+      __nonSysGlobals.SetSubscriptCount(0);
+      __nonSysGlobals.Kill();
+      __nonSysGlobals.Close();
     }
    }
  }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using InterSystems.Data.CacheClient;
 
@@ -252,7 +253,7 @@ namespace InterSystems.Globals {
           }
           else {
             string decString = Marshal.PtrToStringAnsi((IntPtr) str, precision);
-            retVal = Decimal.Parse(decString);
+            retVal = Decimal.Parse(decString, CultureInfo.InvariantCulture);
           }
           return retVal;
         }
@@ -358,7 +359,7 @@ namespace InterSystems.Globals {
           }
           if (type == CACHE_HFLOAT) {
             string decString = Marshal.PtrToStringAnsi((IntPtr) longVal, strLength);
-            retVal = Decimal.Parse(decString);
+            retVal = Decimal.Parse(decString, CultureInfo.InvariantCulture);
           }
           if (type == CACHE_INT) {
             retVal = longVal;

@@ -100,6 +100,7 @@ sealed internal class SingleProcessStream: Stream {
     public override void                    Close() {
         Marshal.FreeHGlobal(__outputBuffer);
         Marshal.FreeHGlobal(__inputBuffer);
+        __outputBuffer = __inputBuffer = IntPtr.Zero;
     }
 
     /// <summary>
