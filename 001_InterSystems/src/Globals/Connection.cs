@@ -229,8 +229,11 @@ namespace InterSystems.Globals
 				if (namespc == null)
 					throw new GlobalsException("Null namespace passed to Connection.setNamespace", 403);
 			short* wsObj = (short*)Marshal.StringToHGlobalUni(namespc);
-			__implMethods.Connection_setNamespaceDotNetImpl(__impl, wsObj, namespc.Length);
+			try {
+				__implMethods.Connection_setNamespaceDotNetImpl(__impl, wsObj, namespc.Length);
+			} finally {
 				Marshal.FreeHGlobal((IntPtr)wsObj);
+			}
 				__namespace = namespc;
 			} finally {
 				if (lockTaken) Monitor.Exit(SyncLock);
@@ -470,6 +473,8 @@ namespace InterSystems.Globals
 				}
 				__implMethods.Connection_callCOSProcedureDotNetImpl(__impl, pszProcedureName, procedureName.Length, pszRoutineName, routineName.Length, pszArgs, argLength);
 			} finally {
+				Marshal.FreeHGlobal((IntPtr)pszProcedureName);
+				Marshal.FreeHGlobal((IntPtr)pszRoutineName);
 				if (argLength > 0) {
 					for (int ii = 0; ii < i; ii++)
 						Marshal.FreeHGlobal((IntPtr)pszArgs[ii]);
@@ -582,6 +587,7 @@ namespace InterSystems.Globals
 							try {
 								Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 							} catch (Exception e) {
+								Marshal.FreeHGlobal((IntPtr)argValues[i].bytesArg);
 								throw new GlobalsException(e.Message);
 							}
 						} else if (o is ValueList) {
@@ -718,6 +724,7 @@ namespace InterSystems.Globals
 						try {
 							Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 						} catch (Exception e) {
+							Marshal.FreeHGlobal((IntPtr)argValues[i].bytesArg);
 							throw new GlobalsException(e.Message);
 						}
 					} else if (o is ValueList) {
@@ -860,6 +867,7 @@ namespace InterSystems.Globals
 						try {
 							Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 						} catch (Exception e) {
+							Marshal.FreeHGlobal((IntPtr)argValues[i].bytesArg);
 							throw new GlobalsException(e.Message);
 						}
 					} else if (o is ValueList) {
@@ -1001,6 +1009,8 @@ namespace InterSystems.Globals
 						res = Marshal.PtrToStringUni((IntPtr)ws, len);
 				} finally {
 					__implMethods.NodeReference_unlockCriticalSectionDotNetImpl();
+					Marshal.FreeHGlobal((IntPtr)pszFunctionName);
+					Marshal.FreeHGlobal((IntPtr)pszRoutineName);
 					if (argLength > 0) {
 						for (int ii = 0; ii < i; ii++)
 							Marshal.FreeHGlobal((IntPtr)pszArgs[ii]);

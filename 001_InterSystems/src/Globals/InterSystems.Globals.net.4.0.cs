@@ -99,7 +99,7 @@ namespace InterSystems.Globals {
         lock (SyncLock) {
           int[] parts = Decimal.GetBits(value);
           if (parts[2] != 0 || parts[1] < 0) {
-            Append(value.ToString());
+            Append(value.ToString(CultureInfo.InvariantCulture));
             return;
           }
           long mantissa = ((long) parts[1] << 32) | (uint) parts[0];
