@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using InterSystems.Data.CacheClient;
 
@@ -98,7 +99,7 @@ namespace InterSystems.Globals {
         lock (SyncLock) {
           int[] parts = Decimal.GetBits(value);
           if (parts[2] != 0 || parts[1] < 0) {
-            Append(value.ToString());
+            Append(value.ToString(CultureInfo.InvariantCulture));
             return;
           }
           long mantissa = ((long) parts[1] << 32) | (uint) parts[0];
@@ -252,7 +253,7 @@ namespace InterSystems.Globals {
           }
           else {
             string decString = Marshal.PtrToStringAnsi((IntPtr) str, precision);
-            retVal = Decimal.Parse(decString);
+            retVal = Decimal.Parse(decString, CultureInfo.InvariantCulture);
           }
           return retVal;
         }
@@ -358,7 +359,7 @@ namespace InterSystems.Globals {
           }
           if (type == CACHE_HFLOAT) {
             string decString = Marshal.PtrToStringAnsi((IntPtr) longVal, strLength);
-            retVal = Decimal.Parse(decString);
+            retVal = Decimal.Parse(decString, CultureInfo.InvariantCulture);
           }
           if (type == CACHE_INT) {
             retVal = longVal;
