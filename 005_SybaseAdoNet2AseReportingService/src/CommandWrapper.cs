@@ -115,7 +115,7 @@ namespace Sybase.AdoNet2.AseReportingServices
             set
             {
                 m_TransactionWrapper = (TransactionWrapper)value;
-                m_Command.Transaction = m_TransactionWrapper.Transaction;
+                m_Command.Transaction = m_TransactionWrapper == null ? null : m_TransactionWrapper.Transaction;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Text;
 using Sybase.Data.AseClient;
 using Microsoft.ReportingServices.DataProcessing;
@@ -233,14 +234,10 @@ namespace Sybase.AdoNet2.AseReportingServices
                     sb.Append(";");
                 }
 
-                sb.Append("User id=");
-                sb.Append(m_UserName);
-
-                sb.Append(";Password=");
-                if (m_Password != null)
-                {
-                    sb.Append(m_Password);
-                }
+                DbConnectionStringBuilder credentials = new DbConnectionStringBuilder();
+                credentials["User id"] = m_UserName;
+                credentials["Password"] = m_Password ?? string.Empty;
+                sb.Append(credentials.ConnectionString);
 
                 sb.Append(";");
             }

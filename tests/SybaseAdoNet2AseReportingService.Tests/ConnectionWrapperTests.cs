@@ -125,6 +125,15 @@ namespace SybaseAdoNet2AseReportingService.Tests
         }
 
         [Fact]
+        public void Credentials_WithSeparatorAndEqualsSign_OpenAndReachTheClientAsGiven()
+        {
+            var connection = new SybaseClientConnectionWrapper { ConnectionString = "Server=localhost;Database=" + Path.Combine(_dir, "reports.db"), UserName = "rs", Password = "a;b=c;d" };
+            _opened.Add(connection);
+            connection.Open();
+            Assert.Equal("a;b=c;d", new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connection.ConnectionString }["Password"]);
+        }
+
+        [Fact]
         public void CommitAndRollback_AfterClose_DoNothing_AndCloseTwiceIsSafe()
         {
             SybaseClientConnectionWrapper connection = Open();
