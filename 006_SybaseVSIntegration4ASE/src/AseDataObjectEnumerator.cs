@@ -61,7 +61,7 @@ namespace Sybase.VSIntegration4.ASE
 							DbParameter dummyParameter = dummyCmd.CreateParameter ();
 							dummyParameter.ParameterName = columnName;
 							dummyParameter.Size = Convert.ToInt32 (columnSize);
-							dummyParameter.Direction = columnIsOutput.Equals ("0") ? ParameterDirection.Output : ParameterDirection.Input;
+							dummyParameter.Direction = columnIsOutput.Equals ("0") ? ParameterDirection.Input : ParameterDirection.Output;
 							dummyParameter.DbType = DataTypeMapUtil.GetDbTypeFromNativeType (columnTypeStr);
 							if (dummyParameter.DbType == DbType.String) {
 								dummyParameter.Value = "";
@@ -499,6 +499,7 @@ namespace Sybase.VSIntegration4.ASE
 					cmd = conn.CreateCommand ();
 					cmd.CommandText = FormatSQL2 (restrictions, BuildForeignKeyColumnSQL (fkName as string, restrictions [1] as string));
 					
+					resultReader.Close ();
 					resultReader = cmd.ExecuteReader (CommandBehavior.Default);
 					if (resultReader.HasRows) {
 						while (resultReader.Read()) {
@@ -739,7 +740,7 @@ namespace Sybase.VSIntegration4.ASE
 		  "FROM " +
 		  "  {0}.dbo.sysobjects tr, {0}.dbo.sysobjects tb, {0}.dbo.sysusers ru, {0}.dbo.sysusers tu " +
 		  "WHERE " +
-		  "  tr.type='TR' and tr.deltrig = tb.id and tu.uid = tb.uid and ru.name = '{1}' and tb.name='{2}' " +
+		  "  tr.type='TR' and tr.deltrig = tb.id and tu.uid = tb.uid and ru.name like '{1}' and tb.name='{2}' " +
 		  "  and ru.uid = tu.uid";
 
 		const string ucEnumerationSql = "SELECT " +

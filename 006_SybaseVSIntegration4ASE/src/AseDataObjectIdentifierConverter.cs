@@ -152,7 +152,7 @@ namespace Sybase.VSIntegration4.ASE
 		   }
 
 		   // the first character cannot be a number
-		   if(!Char.IsLetter(s[0]) || s[0] == '_' || s[0] == '@' || s[0] == '#')
+		   if(!Char.IsLetter(s[0]) && s[0] != '_' && s[0] != '@' && s[0] != '#')
 		   {
 			   return true;
 		   }

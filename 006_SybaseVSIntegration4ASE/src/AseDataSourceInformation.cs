@@ -32,6 +32,10 @@ namespace Sybase.VSIntegration4.ASE
 				   catch (Exception)
 				   {
 				   }
+				   finally
+				   {
+					   dbCommand.Dispose();
+				   }
 			   }
 		   }
 		   return base.RetrieveValue(propertyName);

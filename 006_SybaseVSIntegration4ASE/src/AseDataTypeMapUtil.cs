@@ -34,6 +34,12 @@ namespace Sybase.VSIntegration4.ASE
 				DbType.Int32,
 				typeof(Int64),
 				DbType.Int64,
+				typeof(UInt16),
+				DbType.UInt16,
+				typeof(UInt32),
+				DbType.UInt32,
+				typeof(UInt64),
+				DbType.UInt64,
 				typeof(Single),
 				DbType.Single,
 				typeof(Double),
@@ -42,6 +48,8 @@ namespace Sybase.VSIntegration4.ASE
 				DbType.Decimal,
 				typeof(DateTime),
 				DbType.DateTime,
+				typeof(TimeSpan),
+				DbType.Time,
 				typeof(Guid),
 				DbType.Guid,
 				typeof(byte[]),
@@ -110,6 +118,9 @@ namespace Sybase.VSIntegration4.ASE
                 case AseDbType.UniText:
                 case AseDbType.Text:
                 case AseDbType.VarChar:
+                case AseDbType.LongVarChar:
+                case AseDbType.WChar:
+                case AseDbType.WVarChar:
                     return typeof(String);
                 case AseDbType.Integer:
                     return typeof(System.Int32);

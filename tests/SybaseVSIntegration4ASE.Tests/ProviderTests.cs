@@ -99,6 +99,8 @@ public class ProviderTests : IDisposable
             Assert.Equal(AseDbType.Integer, mapper.MapValuesToConcept(type, "ProviderDataType", new object[] { "int" }));
             Assert.Equal(DbType.Decimal, mapper.MapValuesToConcept(type, "ProviderDbType", new object[] { "money" }));
             Assert.Equal(typeof(ulong), mapper.MapValuesToConcept(type, "FrameworkDataType", new object[] { "unsigned bigint" }));
+            Assert.Equal(new object[] { DbType.UInt64, DbType.UInt32, DbType.UInt16, DbType.Time },
+                new[] { "unsigned bigint", "uint", "usmallint", "time" }.Select(t => mapper.MapValuesToConcept(type, "ProviderDbType", new object[] { t })));
         }
         object[] values = { "int" };
         Assert.Same(values, mapper.MapValuesToConcept("StoredProcedureParameter", "ProviderDataType", values));
