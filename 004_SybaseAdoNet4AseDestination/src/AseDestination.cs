@@ -99,6 +99,7 @@ namespace Sybase.AdoNet4.AseDestination
             {
                 bool cancel;
                 ComponentMetaData.FireError(0, ComponentMetaData.Name, "The ConnectionManager " + cm.Name + " is not an ADO.NET connection.", string.Empty, 0, out cancel);
+                return;
             }
 			
 			_sybConn = adoNetCm.AcquireConnection(transaction) as AseConnection;
@@ -178,6 +179,7 @@ namespace Sybase.AdoNet4.AseDestination
                 {
                   Console.WriteLine(e.Message);
                   Console.WriteLine(e.StackTrace);
+                  throw;
                 }
   
             }

@@ -147,6 +147,31 @@ public class AseDestinationTests : IDisposable
     }
 
     [Fact]
+    public void RunTime_FailedBulkCopy_ReachesTheHost_AndCountsNoRows()
+    {
+        using (var conn = new AseConnection(ConnStr))
+        {
+            conn.Open();
+            AseCommand create = conn.CreateCommand();
+            create.CommandText = "CREATE TABLE t (qty int NOT NULL)";
+            create.ExecuteNonQuery();
+        }
+        AseDestination dest = Provided();
+        IDTSComponentMetaData100 md = dest.ComponentMetaData;
+        md.CustomPropertyCollection["TableName"].Value = "t";
+        IDTSInputColumn100 col = md.InputCollection[0].InputColumnCollection.New();
+        (col.Name, col.DataType, col.LineageID) = ("qty", DataType.DT_I4, 100);
+        md.InputCollection[0].Buffer = dest.BufferManager.RegisterBufferType(100);
+        md.RuntimeConnectionCollection[0].ConnectionManager = new ConnectionManager { Name = "ASE", InnerObject = new ConnectionManagerAdoNet { ConnectionString = ConnStr } };
+        dest.AcquireConnections(null);
+        dest.PreExecute();
+        Assert.ThrowsAny<Exception>(() => dest.ProcessInput(0, new PipelineBuffer(new[] { new object[] { 1 }, new object[] { null } })));
+        dest.ReleaseConnections();
+        Assert.False(md.PerfCounters.ContainsKey(103u));
+        Assert.Empty(Query("SELECT * FROM t", (r, i) => r.GetValue(i)));
+    }
+
+    [Fact]
     public void AcquireConnections_NonAdoNetManager_FiresError()
     {
         AseDestination dest = Provided();
