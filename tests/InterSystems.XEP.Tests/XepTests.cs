@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Runtime.Serialization;
 using InterSystems.Data.CacheClient;
 using InterSystems.XEP;
 using InterSystems.XEP.Attributes;
@@ -30,6 +33,48 @@ namespace XepTests
 		public string Code;
 		public string City;
 		public int Age;
+	}
+
+	public class Stamped
+	{
+		[Id] public long? Id;
+		public DateTime When;
+		public Guid? Tag;
+	}
+
+	public class Bulky
+	{
+		[Id] public long? Id;
+		public string Text;
+		public string[] Words;
+		public byte Mark;
+	}
+
+	public class StampTexts { [Id] public long? Id; public string[] Whens; }
+	public class Stamps { [Id] public long? Id; public DateTime[] Whens; }
+
+	[Serializable]
+	public class Note { public string Text; }
+
+	[Serializable]
+	public class Stranger
+	{
+		internal static bool Built;
+		[OnDeserialized] void Seen(StreamingContext c) { Built = true; }
+	}
+
+	public class Memo
+	{
+		[Id] public long? Id;
+		[Serialized] public Note Body;
+		[Serialized] public Dictionary<string, List<Note>> Notes;
+	}
+
+	public class Parcel
+	{
+		[Id] public long? Id;
+		[Serialized] public Stranger Body;
+		[Serialized] public Dictionary<string, List<Note>> Notes;
 	}
 
 	public interface IShape { }
@@ -147,6 +192,66 @@ namespace XepTests
 			Assert.Equal(("K2", "Siena", 32), (p.Code, p.City, p.Age));
 			people.DeleteObject(new object[] { "K1" });
 			Assert.Null(people.GetObject(new object[] { "K1" }));
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void StoresAndReadsRecordsEndingAtOrPastTheListBuffer(bool local)
+		{
+			var ids = new List<long>();
+			foreach (string[] words in new[] { null, new string[0], new string[] { null }, new[] { "" } })
+				for (int n = 100000; n > 99984; n--) // each in a new persister, so each starts with a new list
+				{
+					ids.Add(Open(local, typeof(Bulky)).GetEvent(typeof(Bulky).FullName).Store(new Bulky { Text = new string('n', n), Words = words, Mark = 7 }));
+					xep.Close();
+				}
+			Event ev = Open(local).GetEvent(typeof(Bulky).FullName);
+			Assert.All(ids.Select((id, i) => (i, (Bulky)ev.GetObject(id))), r => Assert.Equal((100000 - r.i % 16, 7), (r.Item2.Text.Length, (int)r.Item2.Mark)));
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void DatesAndGuidsReadBackAsStored(bool local)
+		{
+			Open(local, typeof(Stamped), typeof(StampTexts), typeof(Stamps));
+			Event ev = xep.GetEvent(typeof(Stamped).FullName);
+			DateTime when = new DateTime(2024, 1, 2, 3, 4, 5).AddTicks(1234);
+			var db = Database.Get(NS);
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
+			{
+				foreach (string name in new[] { "th-TH", "fi-FI" })
+				{
+					CultureInfo.CurrentCulture = new CultureInfo(name);
+					var back = (Stamped)ev.GetObject(ev.Store(new Stamped { When = when }));
+					Assert.Equal((when, (Guid?)null), (back.When, back.Tag));
+					if (local) continue; // a remote call sends its arguments in a list
+					xep.CallProcedure("Note", "XepTest", when);
+					Assert.Equal("2024-01-02 03:04:05.0001234", db.Get("XepNote"));
+					xep.CallProcedure("Note", "XepTest", 1.5m);
+					Assert.Equal("1.5", db.Get("XepNote"));
+				}
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
+			// A date array is stored as the list of its texts.
+			long id = xep.GetEvent(typeof(StampTexts).FullName).Store(new StampTexts { Whens = new[] { "2024-01-02 03:04:05", "2024-01-02 03:04:05.0001234" } });
+			new Session(db).Set("XepTests.StampsD", new object[] { id }, db.Get("XepTests.StampTextsD", id));
+			Assert.Equal(new[] { when.AddTicks(-1234), when }, ((Stamps)xep.GetEvent(typeof(Stamps).FullName).GetObject(id)).Whens);
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void SerializedFieldsReadBackOnlyWhatTheirTypeNeeds(bool local)
+		{
+			Open(local, typeof(Memo), typeof(Parcel));
+			Event memos = xep.GetEvent(typeof(Memo).FullName);
+			var notes = new Dictionary<string, List<Note>> { ["a"] = new List<Note> { new Note { Text = "x" } } };
+			var back = (Memo)memos.GetObject(memos.Store(new Memo { Body = new Note { Text = "body" }, Notes = notes }));
+			Assert.Equal(("body", "x"), (back.Body.Text, back.Notes["a"][0].Text));
+			// a record whose bytes name a type the field does not hold
+			long id = xep.GetEvent(typeof(Parcel).FullName).Store(new Parcel { Body = new Stranger() });
+			var db = Database.Get(NS);
+			new Session(db).Set("XepTests.MemoD", new object[] { id }, db.Get("XepTests.ParcelD", id));
+			Stranger.Built = false;
+			Assert.ThrowsAny<Exception>(() => memos.GetObject(id));
+			Assert.False(Stranger.Built);
 		}
 
 		[Theory, InlineData(false), InlineData(true)]

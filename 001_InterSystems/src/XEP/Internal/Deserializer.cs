@@ -3,6 +3,8 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace InterSystems.XEP.Internal
@@ -133,7 +135,7 @@ namespace InterSystems.XEP.Internal
                 }
                 else if (code == FieldInfo.TYPE_SERIALIZED)
                 {
-                    value = readSerialized(xevent, vList.getBytes());
+                    value = readSerialized(xevent, vList.getBytes(), fieldInfo.field.FieldType);
                 }
                 else
                 {
@@ -256,7 +258,7 @@ namespace InterSystems.XEP.Internal
             int code = fieldInfo.code;
             if (code == FieldInfo.TYPE_SERIALIZED)
             {
-                return readSerialized(xevent, vList.getBytes());
+                return readSerialized(xevent, vList.getBytes(), fieldInfo.field.FieldType);
             }
 
             if (fieldInfo.arrayDim == 1)
@@ -384,6 +386,13 @@ namespace InterSystems.XEP.Internal
                 for (i = 0; i < iLim; i++)
                 {
                     array.SetValue(vListTemp.getDecimal(), i);
+                }
+            }
+            else if (code == FieldInfo.TYPE_DATETIME)
+            {
+                for (i = 0; i < iLim; i++)
+                {
+                    array.SetValue(vListTemp.getDateTime(), i);
                 }
             }
             else if (code == FieldInfo.TYPE_BOOLEANW)
@@ -599,7 +608,7 @@ namespace InterSystems.XEP.Internal
             return array;
         }
 
-        private static object readSerialized(Event xevent, Byte[] byteArray)
+        private static object readSerialized(Event xevent, Byte[] byteArray, Type declaredType)
         {
             if (byteArray == null || xevent.skipObjects())
             {
@@ -610,7 +619,72 @@ namespace InterSystems.XEP.Internal
             ms.Write(byteArray, 0, byteArray.Length);
             ms.Flush();
             ms.Position = 0;
-            return formatter.Deserialize(ms);
+            lock (formatter)
+            {
+                formatter.Binder = new FieldTypeBinder(declaredType);
+                return formatter.Deserialize(ms);
+            }
+        }
+
+        /// <summary>
+        /// Lets the formatter build only the field's declared type and the types it is made of (the types
+        /// of its fields, its elements and type arguments, and the types assignable to one of those other
+        /// than object), so the stored bytes can name no other type.
+        /// </summary>
+        private sealed class FieldTypeBinder : SerializationBinder
+        {
+            readonly List<Type> allowed = new List<Type>();
+
+            internal FieldTypeBinder(Type declaredType)
+            {
+                allow(declaredType);
+            }
+
+            void allow(Type type)
+            {
+                if (allowed.Contains(type))
+                {
+                    return;
+                }
+                allowed.Add(type);
+                if (type.HasElementType)
+                {
+                    allow(type.GetElementType());
+                }
+                foreach (Type argument in type.GetGenericArguments())
+                {
+                    allow(argument);
+                }
+                for (Type t = type; t != null; t = t.BaseType)
+                {
+                    foreach (System.Reflection.FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsNotSerialized)
+                        {
+                            allow(field.FieldType);
+                        }
+                    }
+                }
+            }
+
+            bool isAllowed(Type type)
+            {
+                return allowed.Contains(type)
+                    || (type.IsArray && isAllowed(type.GetElementType()))
+                    || (type.IsGenericType && Array.TrueForAll(type.GetGenericArguments(), isAllowed))
+                    || allowed.Exists(a => a != typeof(object) && a.IsAssignableFrom(type));
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Assembly.Load(assemblyName).GetType(typeName);
+                if (type == null || !isAllowed(type))
+                {
+                    throw new SerializationException("Type " + typeName + " cannot be read into a field of type " + allowed[0].FullName + ".");
+                }
+                allow(type);
+                return type;
+            }
         }
 
         private static IList readList(Event xevent, EventPersister persister, VList vList, FieldInfo fieldInfo)

@@ -53,7 +53,7 @@ namespace InterSystems.XEP.Internal
       isNull = false;
       lastReadOffset = 0;
       readOffset = 0;
-      data = new byte[INITIAL_SIZE];
+      data = new byte[Math.Max(ba.Length, INITIAL_SIZE)];
       Array.Copy(ba,0,data,0,ba.Length);
       length = ba.Length;
       isUnicode = iu;
@@ -80,8 +80,9 @@ namespace InterSystems.XEP.Internal
       l.readOffset = 0;
       l.elLength = 0;
       l.isNull = false;
+      l.length = 0;
       byte [] b = getBytes();
-      if (b.Length+4 > l.length)
+      if (b.Length+4 > l.data.Length)
         l.data = new byte[b.Length + 4];
       l.append(b);
       return l;
@@ -443,7 +444,7 @@ namespace InterSystems.XEP.Internal
     {
       string strGuid = this.getString();
       if (strGuid == null || strGuid == string.Empty)
-        return Guid.Empty;
+        return null;
 
       return new Guid(strGuid);
     }
@@ -470,9 +471,9 @@ namespace InterSystems.XEP.Internal
     {
       if (b.Length == 0 || len == 0)
       {
-        data[length++] = 3;
-        data[length++] = 1;
-        data[length++] = 0;
+        int o = makeItem(length, 2);
+        data[o] = ITEM_ASCII;
+        data[o + 1] = 0;
         return;
       }
       int off = length;
@@ -485,9 +486,9 @@ namespace InterSystems.XEP.Internal
     {
       if (b.Length == 0)
       {
-        data[length++] = 3;
-        data[length++] = 1;
-        data[length++] = 0;
+        int o = makeItem(length, 2);
+        data[o] = ITEM_ASCII;
+        data[o + 1] = 0;
         return;
       }
       int off = length;
@@ -556,7 +557,7 @@ namespace InterSystems.XEP.Internal
       if (length + 2 > data.Length)
       {
         byte [] data2 = new byte[data.Length+INITIAL_SIZE];
-        Array.Copy(data,0,data2,0,length);
+        Array.Copy(data,0,data2,0,data.Length);
         data = data2;
       }
       data[length++] = 2;
@@ -695,9 +696,9 @@ namespace InterSystems.XEP.Internal
 
       if (val.Length == 0)
       {
-        data[length++] = 3;
-        data[length++] = 1;
-        data[length++] = 0;
+        int o = makeItem(length, 2);
+        data[o] = ITEM_ASCII;
+        data[o + 1] = 0;
         return;
       }
 
@@ -714,17 +715,17 @@ namespace InterSystems.XEP.Internal
       }
       
 
-      if ((value.Value.Millisecond) == 0)
-        append(value.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+      if ((value.Value.Ticks % TimeSpan.TicksPerSecond) == 0)
+        append(value.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
       else
-        append(value.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff"));
+        append(value.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture));
     }
 
     internal void append(byte value)
     {
-       data[length++] = 3;
-       data[length++] = 1;
-       data[length++] = value;
+       int off = makeItem(length, 2);
+       data[off] = ITEM_ASCII;
+       data[off + 1] = value;
     }
 
     internal void append(byte? value)
@@ -739,9 +740,9 @@ namespace InterSystems.XEP.Internal
 
     internal void append(char value)
     {
-      data[length++] = 3;
-      data[length++] = 1;
-      data[length++] = (byte)value;
+      int off = makeItem(length, 2);
+      data[off] = ITEM_ASCII;
+      data[off + 1] = (byte)value;
     }
 
     internal void append(char? value)
@@ -880,12 +881,12 @@ namespace InterSystems.XEP.Internal
       }
       if (obj is DateTime)
       {
-        append(((DateTime)obj).ToString());
+        append((DateTime?)obj);
         return;
       }
       if (obj is decimal)
       {
-        this.append(((decimal)obj).ToString());
+        this.append(((decimal)obj).ToString(CultureInfo.InvariantCulture));
         return;
       }
       throw new XEPException("Type " + obj.GetType().FullName + " cannot be appended to VList.");
@@ -969,10 +970,10 @@ namespace InterSystems.XEP.Internal
 
     int makeItem(int off, int len)
     {
-      if (length + len > data.Length)
+      if (length + len + 7 > data.Length) // the header takes up to 7 bytes more
       {
         byte [] data2 = new byte[length+len+INITIAL_SIZE];
-        Array.Copy(data,0,data2,0,length);
+        Array.Copy(data,0,data2,0,data.Length);
         data = data2;
       }
       if (len < 255)
@@ -1454,6 +1455,8 @@ namespace InterSystems.XEP.Internal
     void wrapArray()
     {
       int x = length - oldLength;
+      if (length + 6 > data.Length) // the long forms widen the header by up to 6 bytes; the 2 reserved ones may lie past the end
+        Array.Resize(ref data, length + INITIAL_SIZE);
       if (x < 255)
       {
         data[oldLength] = (byte)x;
@@ -1463,7 +1466,7 @@ namespace InterSystems.XEP.Internal
       x--; // the long forms count the type byte and the content, as makeItem writes them
       if (x < 65536)
       {
-        Array.Copy(data, oldLength + 2, data, oldLength + 4, x);
+        Array.Copy(data, oldLength + 2, data, oldLength + 4, x - 1);
         data[oldLength] = 0;
         data[oldLength + 1] = (byte)x;
         data[oldLength + 2] = (byte)(x >> 8);
@@ -1472,7 +1475,7 @@ namespace InterSystems.XEP.Internal
       }
       else
       {
-        Array.Copy(data, oldLength + 2, data, oldLength + 8, x);
+        Array.Copy(data, oldLength + 2, data, oldLength + 8, x - 1);
         data[oldLength] = 0;
         data[oldLength + 1] = 0;
         data[oldLength + 2] = 0;
