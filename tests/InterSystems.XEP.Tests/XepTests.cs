@@ -52,6 +52,18 @@ namespace XepTests
 		internal static bool Broken;
 	}
 
+	public class Animal
+	{
+		[Id]
+		public long? Id;
+		public string Kind;
+	}
+
+	public class Pet : Animal
+	{
+		public string Call;
+	}
+
 	class Resolver : InterfaceResolver
 	{
 		public Type GetImplementationType(Type declaringClass, string fieldName, Type interfaceClass) => interfaceClass == typeof(IShape) ? typeof(Circle) : null;
@@ -235,6 +247,66 @@ namespace XepTests
 			Event people = xep.GetEvent(typeof(Person).FullName, Event.INDEX_MODE_SYNC);
 			people.Store(new Person { Code = "D", City = "X" });
 			Assert.Contains("not unique", Assert.Throws<XEPException>(() => people.Store(new Person { Code = "D", City = "Y" })).Message);
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void ParallelStoreFailuresReachTheCaller(bool local)
+		{
+			Open(local, typeof(Reading), typeof(Person));
+			object[] rs = Enumerable.Range(1, 7).Select(i => (object)new Reading { Sensor = "s", Level = i }).ToArray();
+			rs[5] = null;
+			var run = System.Threading.Tasks.Task.Run(() => xep.GetEvent(typeof(Reading).FullName).ParallelStore(rs, 3));
+			Assert.Equal(0, System.Threading.Tasks.Task.WaitAny(new[] { run }, 30000)); // returns, no hang
+			Assert.Contains("object # 5 is null", Assert.IsType<XEPException>(run.Exception.InnerException).Message);
+			if (!local) return; // a remote bulk store sets each record under its key
+			Event people = xep.GetEvent(typeof(Person).FullName, Event.INDEX_MODE_SYNC);
+			object[] ps = { new Person { Code = "D", City = "X" }, new Person { Code = "D", City = "Y" }, new Person { Code = "E", City = "Z" } };
+			Assert.Contains("not unique", Assert.Throws<XEPException>(() => people.ParallelStore(ps, 3)).Message);
+		}
+
+		[Fact]
+		public void RemoteQueryKeepsServerOrderAndHasNoCurrentObjectBeforeGetNext()
+		{
+			Open(false, typeof(Reading), typeof(Fragile));
+			Event ev = xep.GetEvent(typeof(Reading).FullName);
+			ev.Store(Enumerable.Range(1, 300).Select(i => (object)new Reading { Sensor = "s", Level = i }).ToArray());
+			EventQuery<Reading> q = ev.CreateQuery<Reading>("SELECT * FROM XepTests.Reading WHERE Level > ?");
+			q.AddParameter(0);
+			Assert.Equal(Enumerable.Range(1, 300), q.ExecuteAndFetchAll(4).Select(r => r.Level));
+			q.Execute();
+			Assert.Equal("No current object.", Assert.Throws<XEPException>(() => q.DeleteCurrent()).Message);
+			Assert.Equal(300, q.GetAll().Count);
+			q.Close();
+			Event fragile = xep.GetEvent(typeof(Fragile).FullName);
+			fragile.Store(new object[] { new Fragile { Name = "a" }, new Fragile { Name = "b" }, new Fragile { Name = "c" } });
+			Fragile.Broken = true;
+			EventQuery<Fragile> fq = fragile.CreateQuery<Fragile>("SELECT * FROM XepTests.Fragile");
+			Assert.Equal("constructor refused", Assert.Throws<XEPException>(() => fq.ExecuteAndFetchAll(3)).Message);
+		}
+
+		[Fact]
+		public void FullImportWantsAnIdKeyInTheBaseClass()
+		{
+			Open(false);
+			Assert.Equal(new[] { "XepTests.Animal", "XepTests.Pet" }, xep.ImportSchemaFull(new[] { typeof(Pet).FullName }));
+			Assert.Contains("User defined id key required", Assert.Throws<XEPException>(() => xep.ImportSchemaFull(new[] { typeof(Reading).FullName })).Message);
+		}
+
+		[Fact]
+		public void ServerAddressIsLocalOnlyWhenWhollyEqual()
+		{
+			var info = typeof(EventPersister).Assembly.GetType("InterSystems.XEP.Internal.MachineInfo");
+			var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+			var addresses = info.GetField("ipAddressArray", flags);
+			object kept = addresses.GetValue(null);
+			addresses.SetValue(null, new[] { "10.1.1.1" });
+			try
+			{
+				var ip = info.GetMethod("getIPAddress", flags);
+				Assert.Equal("127.0.0.1", ip.Invoke(null, new object[] { "10.1.1.1", "10.1.1.1" }));
+				Assert.Equal("10.1.1.1", ip.Invoke(null, new object[] { "10.1.1.12", "10.1.1.1" }));
+			}
+			finally { addresses.SetValue(null, kept); }
 		}
 
 		[Fact]

@@ -595,6 +595,7 @@ namespace InterSystems.XEP
             }
 
             parallelInsertQueue = classInfo.idKeys == null && classInfo.generatedKeyField == null ? new ConcurrentQueue<byte[]>() : null;
+            parallelFault = null;
             int start = 0;
             int numIndicesPerSerializeTask = objects.Length / (splitFactor - 1);
             int end = numIndicesPerSerializeTask - 1;
@@ -614,21 +615,27 @@ namespace InterSystems.XEP
             }
             tasks.Add(Task.Factory.StartNew(() => runStoreTask(objects, classInfo)));
 
-            // Wait until all tasks are complete before returning
+            // Wait until all tasks are complete before returning, then throw the first failure
             while (tasks.Count > 0)
             {
                 for (int i = 0; i < tasks.Count; i++)
                 {
                     if (tasks[i].IsCompleted)
                     {
+                        if (tasks[i].IsFaulted && parallelFault == null)
+                            parallelFault = tasks[i].Exception.InnerException;
                         tasks.RemoveAt(i);
                         break;
                     }
                 }
                 Thread.Sleep(0);
             }
+            if (parallelFault != null)
+                throw new XEPException(parallelFault);
         }
 
+        // The first failure of a parallel store's tasks; once it is set the store task stops waiting for records.
+        internal volatile Exception parallelFault;
         internal ConcurrentQueue<byte[]> parallelInsertQueue = new ConcurrentQueue<byte[]>();
         internal ConcurrentDictionary<Object, byte[]> parallelInsertMap = new ConcurrentDictionary<Object, byte[]>();
 
@@ -694,6 +701,10 @@ namespace InterSystems.XEP
                         break;
                     }
                 }
+                else if (parallelFault != null)
+                {
+                    break;
+                }
             }
         }
 
@@ -758,6 +769,10 @@ namespace InterSystems.XEP
                         {
                             break;
                         }
+                    }
+                    else if (parallelFault != null)
+                    {
+                        break;
                     }
                 }
                 if (offset > 0)

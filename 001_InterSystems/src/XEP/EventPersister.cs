@@ -191,8 +191,8 @@ namespace InterSystems.XEP
 				}
 				globalsConnection.Connect(nmspace, username, password);
 				local = true;
-				handshake();
 				closed = false;
+				handshake();
 				adoNETConnection = (CacheADOConnection) globalsConnection.GetADOConnection();
 			}
 		}
@@ -1043,10 +1043,18 @@ namespace InterSystems.XEP
 		internal Internal.ClassInfo getClassInfo(Type type)
 		{
 			Internal.ClassInfo info;
-			if (!classInfo.TryGetValue(type, out info))
+			bool found;
+			lock (classInfo)
+			{
+				found = classInfo.TryGetValue(type, out info);
+			}
+			if (!found)
 			{
 				validateSchema(type);
-				info = classInfo[type];
+				lock (classInfo)
+				{
+					info = classInfo[type];
+				}
 			}
 			return info;
 		}

@@ -23,7 +23,7 @@ namespace InterSystems.XEP
 	public sealed class EventQuery<T> where T : class
 	{
 		/// <summary>
-		/// Set by GetNext and getAllIds; Execute resets it to null.
+		/// Set by GetNext; Execute resets it to null.
 		/// </summary>
 		object currentId;
 		/// <summary>
@@ -94,6 +94,10 @@ namespace InterSystems.XEP
 		{
 			checkIfClosed();
 			currentId = null;
+			if (resultSet != null)
+			{
+				resultSet.Close();
+			}
 			// For remote events the whole reader is drained into ids inside the lock, so later
 			// GetNext calls load objects by id and never touch the reader.
 			if (xevent is RemoteEvent)
@@ -197,7 +201,7 @@ namespace InterSystems.XEP
 		/// <exception cref="XEPException">If there is no current object.</exception>
 		public void UpdateCurrent(T obj)
 		{
-			// Works on whichever id GetNext or getAllIds last stored, for either path.
+			// Works on whichever id GetNext last stored, for either path.
 			lock (this)
 			{
 				checkIfClosed();
@@ -305,14 +309,14 @@ namespace InterSystems.XEP
 			ids.Clear();
 			while (resultSet.Read())
 			{
-				currentId = resultSet.GetValue(0);
+				object id = resultSet.GetValue(0);
 				if (hasIdKeys)
 				{
-					ids.Add(currentId.ToString());
+					ids.Add(id.ToString());
 				}
 				else
 				{
-					ids.Add((int)currentId);
+					ids.Add((int)id);
 				}
 			}
 			idCounter = 0;

@@ -7,7 +7,7 @@ namespace InterSystems.XEP
 	public sealed class RemoteEvent : Event
 	{
 		private const byte NETODBC_XEP_BULKFETCH = 87;
-		private System.Collections.Concurrent.ConcurrentQueue<byte[]> parallelFetchQueue;
+		private System.Collections.Generic.List<byte[]> parallelFetchList;
 		private System.Collections.Concurrent.ConcurrentDictionary<int, object> parallelFetchResults;
 		internal RemoteEvent(EventPersister p, string cn, int im) : base(p, cn, im)
 		{
@@ -126,6 +126,7 @@ namespace InterSystems.XEP
 			{
 				parallelInsertQueue = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
 			}
+			parallelFault = null;
 			for (int j = 0; j < (splitFactor - 2); j++)
 			{
 				int taskStart = i;
@@ -148,11 +149,19 @@ namespace InterSystems.XEP
 				{
 					if (tasks[j].IsCompleted)
 					{
+						if (tasks[j].IsFaulted && parallelFault == null)
+						{
+							parallelFault = tasks[j].Exception.InnerException;
+						}
 						tasks.RemoveAt(j);
 						break;
 					}
 				}
 				System.Threading.Thread.Sleep(0);
+			}
+			if (parallelFault != null)
+			{
+				throw new XEPException(parallelFault);
 			}
 		}
 		internal object[] remoteBulkFetch(CacheADOConnection adoNETConnection, int acn, ClassInfo
@@ -185,17 +194,16 @@ namespace InterSystems.XEP
 				{
 					return (object[])System.Array.CreateInstance(type, 0);
 				}
-				persister.recycleList(list);
-				parallelFetchQueue = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
-				for (int i = 0; i < serListNew.Count; i++)
-				{
-					parallelFetchQueue.Enqueue(serListNew[i]);
-				}
+				parallelFetchList = serListNew;
 				return getAllParallel(classInfo, splitFactor);
 			}
 			catch (Exception e)
 			{
 				throw new XEPException(e);
+			}
+			finally
+			{
+				persister.recycleList(list);
 			}
 		}
 		private void runBulkFetchTask(ClassInfo classInfo, int start, int end)
@@ -203,9 +211,7 @@ namespace InterSystems.XEP
 			VList list = persister.getList();
 			for (int i = start; i <= end; i++)
 			{
-				byte[] serBytes;
-				parallelFetchQueue.TryDequeue(out serBytes);
-				list.setAuxList(serBytes);
+				list.setAuxList(parallelFetchList[i]);
 				parallelFetchResults[i] = Deserializer.readObject(this, persister, classInfo, list
 					, Deserializer.createObject(persister, classInfo, classInfo.type));
 			}
@@ -215,7 +221,7 @@ namespace InterSystems.XEP
 		{
 			var tasks = new System.Collections.Generic.List<System.Threading.Tasks.Task>(splitFactor
 				);
-			int size = parallelFetchQueue.Count;
+			int size = parallelFetchList.Count;
 			int itemsPerThread = size / splitFactor;
 			int start = 0;
 			int end = itemsPerThread - 1;
@@ -233,20 +239,32 @@ namespace InterSystems.XEP
 				tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => runBulkFetchTask(classInfo
 					, start, size - 1)));
 			}
+			System.Exception fault = null;
 			while (tasks.Count > 0)
 			{
 				for (int j = 0; j < tasks.Count; j++)
 				{
 					if (tasks[j].IsCompleted)
 					{
+						if (tasks[j].IsFaulted && fault == null)
+						{
+							fault = tasks[j].Exception.InnerException;
+						}
 						tasks.RemoveAt(j);
 						break;
 					}
 				}
 				System.Threading.Thread.Sleep(0);
 			}
+			if (fault != null)
+			{
+				throw fault;
+			}
 			var result = (object[])System.Array.CreateInstance(classInfo.type, size);
-			parallelFetchResults.Values.CopyTo(result, 0);
+			for (int i = 0; i < size; i++)
+			{
+				result[i] = parallelFetchResults[i];
+			}
 			return result;
 		}
 		internal void bulkStore(object[] objects)

@@ -161,8 +161,7 @@ namespace InterSystems.XEP.Internal
                 Id[] attributeArray = (Id[])TypeMap.GetAttributes(fieldInfo[i].field, typeof(Id), true);
                 if (attributeArray.Length == 1)
                 {
-                    // hasId is set only by a generated Id, so this throws for any Id field that
-                    // comes after a generated one.
+                    // hasId is set by any Id, so this throws for every Id field after the first.
                     if (hasId)
                     {
                         throw new XEPException("More than one @Id found.");
@@ -181,6 +180,7 @@ namespace InterSystems.XEP.Internal
                         idKeys = new FieldInfo[1];
                         idKeys[0] = fieldInfo[i];
                         fieldInfo[i].isIdKey = true;
+                        hasId = true;
                     }
                 }
             }

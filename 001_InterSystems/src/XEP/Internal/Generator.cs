@@ -293,9 +293,10 @@ namespace InterSystems.XEP.Internal
 			}
 			if (indexAttrs == null || indexAttrs.Length == 0)
 			{
-				if (flatMode == false && idField == null && idSpecifiedExplicitly == false)
+				// A derived class takes its id key from its base, which is checked on its own.
+				if (flatMode == false && idField == null && idSpecifiedExplicitly == false && type.BaseType == typeof(Object))
 				{
-					if (type.GetCustomAttributes(typeof(Embedded), false) == null)
+					if (type.GetCustomAttributes(typeof(Embedded), false).Length == 0)
 					{
 						throw new XEPException("Unable to import " + type.Name + ". User defined id key required in full mode."
 							);

@@ -37,7 +37,7 @@ internal static class MachineInfo
        
        // Ensure that connect IP isn't one of the local machines IP addresses.
        for(int i=0; i<ipAddressArray.Length; ++i) {
-          if (String.Compare(ipAddressArray[i],0,connectIP,0,ipAddressArray[i].Length) == 0) {
+          if (String.Compare(ipAddressArray[i],connectIP) == 0) {
              // The currrently connected-to server is local, override the value.
              return loopBackAddress;
           }

@@ -736,13 +736,13 @@ namespace InterSystems.XEP.Internal
                     idKeys = TypeMap.getIdValues(val, clsInfo, true);
                 }
 
+                if (idKeys == null)
+                {
+                    throw new XEPException("Unable to write reference: class " + clsInfo.type.Name + " does not have an IDKEY.");
+                }
                 if (!xevent.exists(clsInfo, idKeys))
                 {
                     writeObject(xevent, persister, val, clsInfo, typeVect);
-                    if (idKeys == null)
-                    {
-                        throw new XEPException("Unable to write reference: class " + clsInfo.type.Name + " does not have an IDKEY.");
-                    }
                     if (clsInfo.type.BaseType != typeof(System.Object))
                     {
                         writeSubclass(clsInfo, xevent, typeVect.copyData(), idKeys);

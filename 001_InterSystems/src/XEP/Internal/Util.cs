@@ -791,8 +791,8 @@ namespace InterSystems.XEP.Internal
         /// <summary>
         /// Stores many records under one global with function 'B'. The payload is the UTF-8 text
         /// ^global followed, for each record, by its length as a 4-byte integer and then its bytes.
-        /// The header carries ptr + 14, the reference length and the record count. For a 2-byte
-        /// reference and records of 10 and 20 bytes, ptr ends at 14 + 2 + 14 + 24 = 54, and 68 is
+        /// The header carries ptr - 14, the reference length and the record count. For a 2-byte
+        /// reference and records of 10 and 20 bytes, ptr ends at 14 + 2 + 14 + 24 = 54, and 40 is
         /// sent as the length.
         /// </summary>
         internal static long[] bulkRemoteStore(
@@ -815,11 +815,11 @@ namespace InterSystems.XEP.Internal
                     ptr = ptr + ba.Length + 4;
                 }
 
-                writeHeader(func, ptr + 14, globalBytes.Length, count);
+                writeHeader(func, ptr - 14, globalBytes.Length, count);
 
-                byte[] reply = adoNETConnection.xepCallReturn(buffer, ptr + 14);
-                // The reply holds two longs, the first and the last id; their difference must
-                // equal the record count or XEPException is thrown.
+                byte[] reply = adoNETConnection.xepCallReturn(buffer, ptr - 14);
+                // The reply holds two longs, the first id and the end of the range; their
+                // difference must equal the record count or XEPException is thrown.
                 VList returnValue = persister.getList(reply);
                 long firstId = returnValue.getLong();
                 long lastId = returnValue.getLong();
