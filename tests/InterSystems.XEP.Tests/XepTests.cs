@@ -50,7 +50,6 @@ namespace XepTests
 		public byte Mark;
 	}
 
-	public class StampTexts { [Id] public long? Id; public string[] Whens; }
 	public class Stamps { [Id] public long? Id; public DateTime[] Whens; }
 
 	[Serializable]
@@ -223,7 +222,7 @@ namespace XepTests
 		[Theory, InlineData(false), InlineData(true)]
 		public void DatesAndGuidsReadBackAsStored(bool local)
 		{
-			Open(local, typeof(Stamped), typeof(StampTexts), typeof(Stamps));
+			Open(local, typeof(Stamped), typeof(Stamps));
 			Event ev = xep.GetEvent(typeof(Stamped).FullName);
 			DateTime when = new DateTime(2024, 1, 2, 3, 4, 5).AddTicks(1234);
 			var db = Database.Get(NS);
@@ -243,10 +242,8 @@ namespace XepTests
 				}
 			}
 			finally { CultureInfo.CurrentCulture = culture; }
-			// A date array is stored as the list of its texts.
-			long id = xep.GetEvent(typeof(StampTexts).FullName).Store(new StampTexts { Whens = new[] { "2024-01-02 03:04:05", "2024-01-02 03:04:05.0001234" } });
-			new Session(db).Set("XepTests.StampsD", new object[] { id }, db.Get("XepTests.StampTextsD", id));
-			Assert.Equal(new[] { when.AddTicks(-1234), when }, ((Stamps)xep.GetEvent(typeof(Stamps).FullName).GetObject(id)).Whens);
+			Event stamps = xep.GetEvent(typeof(Stamps).FullName);
+			Assert.Equal(new[] { when.AddTicks(-1234), when }, ((Stamps)stamps.GetObject(stamps.Store(new Stamps { Whens = new[] { when.AddTicks(-1234), when } }))).Whens);
 		}
 
 		[Theory, InlineData(false), InlineData(true)]

@@ -289,6 +289,10 @@ namespace InterSystems.XEP.Internal
             {
                 vList.append((decimal[])array);
             }
+            else if (code == FieldInfo.TYPE_DATETIME)
+            {
+                vList.append((DateTime[])array);
+            }
             else if (code == FieldInfo.TYPE_GUID)
             {
                 vList.append((Guid[])array);
