@@ -136,16 +136,16 @@ namespace Sybase.AdoNet4.AseDestination
 
 			//Init. input columns
 			_inputCols = new InputColumn[input.InputColumnCollection.Count];
-			int bufferIdx = 0;			
+			int colIdx = 0;			
 
             foreach (IDTSInputColumn100 col in input.InputColumnCollection)
 			{					
-				_inputCols[bufferIdx] = new InputColumn(col.DataType, BufferManager.FindColumnByLineageID(input.Buffer, col.LineageID));
+				_inputCols[colIdx] = new InputColumn(col.DataType, BufferManager.FindColumnByLineageID(input.Buffer, col.LineageID));
 
 				//Add columns to data table.
 				_dt.Columns.Add(col.Name, AseDestination.GetNetDataType(col));
 								
-				bufferIdx++;
+				colIdx++;
 			}
 		}
 
