@@ -47,14 +47,14 @@ namespace Sybase.AdoNet4.AseDestination
                 catch (Exception)
                 {
                 }
-                IDTSCustomProperty100 prop2 = ComponentMetaData.CustomPropertyCollection["InvalidValueHandling"];
+                IDTSCustomProperty100 invalidValueHandlingProp = ComponentMetaData.CustomPropertyCollection["InvalidValueHandling"];
                 if (raiseError)
                 {
-                    prop2.Value = InvalidValueHandling.FireError;
+                    invalidValueHandlingProp.Value = InvalidValueHandling.FireError;
                 }
                 else
                 {
-                    prop2.Value = InvalidValueHandling.Ignore;
+                    invalidValueHandlingProp.Value = InvalidValueHandling.Ignore;
                 }
             }
             ComponentMetaData.Version = latestVersion;
