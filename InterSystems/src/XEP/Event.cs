@@ -122,14 +122,14 @@ namespace InterSystems.XEP
         #endregion
 
         #region Constructor
-        internal Event(EventPersister p, String cn, int im)
+        internal Event(EventPersister persister, String className, int indexMode)
         {
-            persister = p;
+            this.persister = persister;
 
-            indexMode = im;
+            this.indexMode = indexMode;
 
             // Load event type
-            type = EventPersister.loadClass(cn);
+            type = EventPersister.loadClass(className);
 
             // Get class info for type
             ClassInfo classInfo = persister.getClassInfo(type);

@@ -8,7 +8,7 @@ namespace InterSystems.XEP
 	/// <summary>Represents an event that runs against a local database through node references of the persister's globals connection.</summary>
 	public sealed class LocalEvent : Event
 	{
-		internal LocalEvent(EventPersister p, string cn, int im) : base(p, cn, im)
+		internal LocalEvent(EventPersister persister, string className, int indexMode) : base(persister, className, indexMode)
 		{
 		}
 		internal override bool exists(ClassInfo classInfo, object[] ids)

@@ -9,7 +9,7 @@ namespace InterSystems.XEP
 		private const byte NETODBC_XEP_BULKFETCH = 87;
 		private System.Collections.Generic.List<byte[]> parallelFetchList;
 		private System.Collections.Concurrent.ConcurrentDictionary<int, object> parallelFetchResults;
-		internal RemoteEvent(EventPersister p, string cn, int im) : base(p, cn, im)
+		internal RemoteEvent(EventPersister persister, string className, int indexMode) : base(persister, className, indexMode)
 		{
 		}
 		internal override byte[] getData(ClassInfo classInfo, long id)

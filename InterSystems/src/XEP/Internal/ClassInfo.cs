@@ -46,9 +46,9 @@ namespace InterSystems.XEP.Internal
         /// Compiling the factory here means each later instance creation is a single delegate call
         /// instead of a reflection lookup.
         /// </summary>
-        internal ClassInfo(Type c, EventPersister p)
+        internal ClassInfo(Type type, EventPersister persister)
         {
-            type = c;
+            this.type = type;
             constructor = DynamicConstructor(type);
         }
 

@@ -13,13 +13,13 @@ namespace InterSystems.XEP.Internal
 		private EventPersister persister;
 		private XMLClassGenerator codeGenerator;
 		private bool flatMode = true;
-		internal Generator(EventPersister p)
+		internal Generator(EventPersister persister)
 		{
-			persister = p;
+			this.persister = persister;
 		}
-		internal void setImportMode(bool im)
+		internal void setImportMode(bool flat)
 		{
-			flatMode = im;
+			flatMode = flat;
 		}
 		internal List<string> generate(string className, Type type)
 		{

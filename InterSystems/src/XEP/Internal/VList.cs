@@ -48,7 +48,7 @@ namespace InterSystems.XEP.Internal
       readOffset = 0;
     }
 
-    internal VList(byte[] ba, bool iu, string sl)
+    internal VList(byte[] ba, bool isUnicode, string serverLocale)
     {
       isNull = false;
       lastReadOffset = 0;
@@ -56,14 +56,14 @@ namespace InterSystems.XEP.Internal
       data = new byte[Math.Max(ba.Length, INITIAL_SIZE)];
       Array.Copy(ba,0,data,0,ba.Length);
       length = ba.Length;
-      isUnicode = iu;
-      serverLocale = sl;
+      this.isUnicode = isUnicode;
+      this.serverLocale = serverLocale;
     }
 
-    internal VList(bool iu, string sl)
+    internal VList(bool isUnicode, string serverLocale)
     {
-      isUnicode = iu;
-      serverLocale = sl;
+      this.isUnicode = isUnicode;
+      this.serverLocale = serverLocale;
       data = new byte[INITIAL_SIZE];
       length = 0;
     }
