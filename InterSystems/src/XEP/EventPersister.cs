@@ -658,14 +658,14 @@ namespace InterSystems.XEP
 
 				if (fieldInfoArray == null)
 				{
-					Type skType = type.BaseType;
+					Type baseType = type.BaseType;
 
-					if (skType == typeof(Object))
+					if (baseType == typeof(Object))
 					{
 						return null;
 					}
 
-					fieldInfoArray = getIdKeys(skType);
+					fieldInfoArray = getIdKeys(baseType);
 
 					if (fieldInfoArray != null)
 					{

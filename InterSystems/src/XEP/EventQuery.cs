@@ -135,12 +135,12 @@ namespace InterSystems.XEP
 			command.Prepare(); // query has to be prepared before calling the remote bulk fetch
 			// The recorded parameter values are copied into an object array to go with the server
 			// cursor number.
-			object[] p = (object[])Array.CreateInstance(typeof(object), this.parameters.Count);
-			this.parameters.CopyTo(p, 0);
+			object[] parameterValues = (object[])Array.CreateInstance(typeof(object), this.parameters.Count);
+			this.parameters.CopyTo(parameterValues, 0);
 
 			// defend in depth - xevent should not have this ability for non-flat objects (see if statement above) - hence cast
 			return (T[])((RemoteEvent)xevent).remoteBulkFetch(xevent.persister.adoNETConnection, this.command.GetCurrentServerCursorNumber(),
-				xevent.persister.getClassInfo(xevent.type), this.sqlText, p, splitFactor);
+				xevent.persister.getClassInfo(xevent.type), this.sqlText, parameterValues, splitFactor);
 		}
 
 		/// <summary>

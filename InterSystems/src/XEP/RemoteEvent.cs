@@ -164,7 +164,7 @@ namespace InterSystems.XEP
 				throw new XEPException(parallelFault);
 			}
 		}
-		internal object[] remoteBulkFetch(CacheADOConnection adoNETConnection, int acn, ClassInfo
+		internal object[] remoteBulkFetch(CacheADOConnection adoNETConnection, int cursorNumber, ClassInfo
 			 classInfo, string sqlText, object[] parameters, int splitFactor)
 		{
 			parallelFetchResults = new System.Collections.Concurrent.ConcurrentDictionary<int, object>();
@@ -176,7 +176,7 @@ namespace InterSystems.XEP
 				{
 					int len;
 					len = Util.writeParameters(persister, classInfo.cosClassName, parameters);
-					Util.writeHeader(NETODBC_XEP_BULKFETCH, len, 0, acn);
+					Util.writeHeader(NETODBC_XEP_BULKFETCH, len, 0, cursorNumber);
 					var serList = adoNETConnection.xepCallReturnListByteArrays(Util.buffer, len);
 					for (int i = 0; i < serList.Count; i++)
 					{

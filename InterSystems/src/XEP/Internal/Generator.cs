@@ -402,9 +402,9 @@ namespace InterSystems.XEP.Internal
 		}
 		private bool extentEmpty(string className)
 		{
-			var r = persister.CallFunction("IsExtentEmpty", "%apiXEP", new Object[] { 
+			var result = persister.CallFunction("IsExtentEmpty", "%apiXEP", new Object[] { 
 				className });
-			return !r.Equals("0");
+			return !result.Equals("0");
 		}
 		private void cleanupExtent(string className)
 		{

@@ -768,10 +768,10 @@ namespace InterSystems.XEP.Internal
 
         private static object serializeIdKeys(EventPersister persister, Object[] idKeys, FieldInfo fieldInfo)
         {
-            bool sbKeys = false;
+            bool asList = false;
             if (fieldInfo.arrayDim > 0 || fieldInfo.code == FieldInfo.TYPE_LIST || fieldInfo.code == FieldInfo.TYPE_DICTIONARY)
             {
-                sbKeys = true;
+                asList = true;
             }
             String svKeys = idKeys[0].ToString();
             int nKeys;
@@ -780,7 +780,7 @@ namespace InterSystems.XEP.Internal
                 svKeys += "||" + idKeys[nKeys].ToString();
             }
 
-            if (!sbKeys)
+            if (!asList)
             {
                 return svKeys;
             }

@@ -435,14 +435,14 @@ namespace InterSystems.XEP.Internal
         }
 
         /// <summary>
-        /// Stores val little-endian at offset o of the shared buffer; 300 becomes 44, 1, 0, 0.
+        /// Stores val little-endian at the given offset of the shared buffer; 300 becomes 44, 1, 0, 0.
         /// </summary>
-        private static void write4ByteInt(int o, int val)
+        private static void write4ByteInt(int offset, int val)
         {
-            buffer[o] = (byte)val;
-            buffer[o + 1] = (byte)(val >> 8);
-            buffer[o + 2] = (byte)(val >> 16);
-            buffer[o + 3] = (byte)(val >> 24);
+            buffer[offset] = (byte)val;
+            buffer[offset + 1] = (byte)(val >> 8);
+            buffer[offset + 2] = (byte)(val >> 16);
+            buffer[offset + 3] = (byte)(val >> 24);
         }
 
         /// <summary>
