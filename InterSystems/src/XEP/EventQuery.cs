@@ -191,7 +191,7 @@ namespace InterSystems.XEP
 				{
 					return (T)xevent.readObject(currentId.ToString());
 				}
-				return (T)(object)xevent.GetObject((int)currentId);
+				return (T)xevent.GetObject((int)currentId);
 			}
 		}
 		/// <summary>

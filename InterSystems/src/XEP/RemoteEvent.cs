@@ -78,7 +78,7 @@ namespace InterSystems.XEP
 			string str = "";
 			for (int i = 0; i < (idKeys.Length - 1); ++i)
 			{
-				str += "\"" + idKeys[i].ToString().ToString().Replace("\"", "\"\"") + "\",";
+				str += "\"" + idKeys[i].ToString().Replace("\"", "\"\"") + "\",";
 			}
 			str += "\"" + idKeys[idKeys.Length - 1].ToString().Replace("\"", "\"\"") + "\"";
 			return str;
@@ -174,15 +174,12 @@ namespace InterSystems.XEP
 			{
 				lock (Util.buffer)
 				{
-					int len;
-					len = Util.writeParameters(persister, classInfo.cosClassName, parameters);
+					int len = Util.writeParameters(persister, classInfo.cosClassName, parameters);
 					Util.writeHeader(NETODBC_XEP_BULKFETCH, len, 0, cursorNumber);
 					var serList = adoNETConnection.xepCallReturnListByteArrays(Util.buffer, len);
 					for (int i = 0; i < serList.Count; i++)
 					{
-						byte[] serBytes;
-						serBytes = serList[i];
-						list.setAuxList(serBytes);
+						list.setAuxList(serList[i]);
 						while (!list.atEnd())
 						{
 							serListNew.Add(list.getBytes());

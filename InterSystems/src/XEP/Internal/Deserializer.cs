@@ -739,8 +739,7 @@ namespace InterSystems.XEP.Internal
                 type = typeof(Hashtable);
             }
 
-            IDictionary dictionary = null;
-            dictionary = (IDictionary)Activator.CreateInstance(type);
+            IDictionary dictionary = (IDictionary)Activator.CreateInstance(type);
             VList vListDict;
             while (!vListTemp.atEnd())
             {

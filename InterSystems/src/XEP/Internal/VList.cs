@@ -437,7 +437,7 @@ namespace InterSystems.XEP.Internal
       short? s = getInt16();
       if (isNull)
         return null;
-      return (bool)(s != 0);
+      return s != 0;
     }
 
     internal Nullable<Guid> getGuid()
