@@ -44,7 +44,7 @@ namespace InterSystems.XEP
 		internal bool local = true;
 
 		// version of the XEP protocol (corresponds to XEP_BASE_CURRENT_VERSION in ClassRecord.h)
-		internal string protocolVersion = "0";
+		internal string protocolVersion = PersisterFactory.PROTOCOL_VERSION;
 
 		// -------------------------------------------------
 		// core XEP calls
@@ -405,7 +405,7 @@ namespace InterSystems.XEP
 			validateStringParameter(className, "class name");
 			lock (this)
 			{
-				return local ? (Event) new LocalEvent(this, className, 0) : (Event) new RemoteEvent(this, className, 0);
+				return local ? (Event) new LocalEvent(this, className, Event.INDEX_MODE_ASYNC_ON) : (Event) new RemoteEvent(this, className, Event.INDEX_MODE_ASYNC_ON);
 			}
 		}
 
