@@ -643,18 +643,18 @@ namespace InterSystems.XEP
 
 		internal Internal.FieldInfo[] getIdKeys(Type type)
 		{
-			Internal.ClassInfo rlInfo;
+			Internal.ClassInfo info;
 			lock (classInfo)
 			{
-				if (!classInfo.TryGetValue(type, out rlInfo))
+				if (!classInfo.TryGetValue(type, out info))
 				{
 					return null;
 				}
 			}
 
-			lock (rlInfo)
+			lock (info)
 			{
-				Internal.FieldInfo[] fieldInfoArray = rlInfo.idKeys;
+				Internal.FieldInfo[] fieldInfoArray = info.idKeys;
 
 				if (fieldInfoArray == null)
 				{
@@ -669,7 +669,7 @@ namespace InterSystems.XEP
 
 					if (fieldInfoArray != null)
 					{
-						rlInfo.idKeys = fieldInfoArray;
+						info.idKeys = fieldInfoArray;
 					}
 				}
 
@@ -726,27 +726,27 @@ namespace InterSystems.XEP
 
 		internal void validateSchema(Type type)
 		{
-			Internal.ClassInfo rlInfo;
+			Internal.ClassInfo info;
 
 			lock (this)
 			{
 				lock (classInfo)
 				{
-					if (!classInfo.TryGetValue(type, out rlInfo))
+					if (!classInfo.TryGetValue(type, out info))
 					{
-						rlInfo = new Internal.ClassInfo(type, this);
-						classInfo[type] = rlInfo;
+						info = new Internal.ClassInfo(type, this);
+						classInfo[type] = info;
 					}
 				}
 
 				string globalLastChanged = Internal.Generator.getClassLastCompiled(type);
 				string normalizedName = Internal.TypeMap.normalizeName(type.FullName);
-				rlInfo.cosClassName = normalizedName;
+				info.cosClassName = normalizedName;
 
 				Dictionary<string, string> fields = new Dictionary<string, string>();
-				string classLastChanged = getMetaData(type, rlInfo, normalizedName, fields);
+				string classLastChanged = getMetaData(type, info, normalizedName, fields);
 
-				Internal.FieldInfo[] fieldInfoArray = Internal.FieldInfo.getFieldInfo(this, type, rlInfo.flat);
+				Internal.FieldInfo[] fieldInfoArray = Internal.FieldInfo.getFieldInfo(this, type, info.flat);
 
 				if (classLastChanged != null)
 				{
@@ -756,7 +756,7 @@ namespace InterSystems.XEP
 
 				Type superType = type.BaseType;
 
-				if (!rlInfo.flat)
+				if (!info.flat)
 				{
 					for (; superType != null && superType != typeof(Object) && (!classInfo.ContainsKey(superType)); superType = superType.BaseType)
 					{
@@ -793,33 +793,33 @@ namespace InterSystems.XEP
 					}
 				}
 
-				if (rlInfo.idKeys == null)
+				if (info.idKeys == null)
 				{
 					//no ID attribute, no id field attributes
-					rlInfo.fieldInfo = fieldInfoArray;
-					rlInfo.processIdAttribute(fieldInfoArray);
+					info.fieldInfo = fieldInfoArray;
+					info.processIdAttribute(fieldInfoArray);
 				}
 				else
 				{
-					rlInfo.processIdKeys(fieldInfoArray, rlInfo);
+					info.processIdKeys(fieldInfoArray, info);
 
-					for (int i = 0; i < rlInfo.idKeys.Length; i++)
+					for (int i = 0; i < info.idKeys.Length; i++)
 					{
-						if (rlInfo.idKeys[i].type == null)
+						if (info.idKeys[i].type == null)
 						{
 							Type superIdClass = type;
 							while (superIdClass != typeof(Object))
 							{
 								superIdClass = superIdClass.BaseType;
-								Internal.FieldInfo[] fia = getClassInfo(superIdClass).idKeys;
-								for (int j = 0; j < fia.Length; j++)
+								Internal.FieldInfo[] superIdKeys = getClassInfo(superIdClass).idKeys;
+								for (int j = 0; j < superIdKeys.Length; j++)
 								{
-									if (fia[j].field.Equals(rlInfo.idKeys[i].field))
+									if (superIdKeys[j].field.Equals(info.idKeys[i].field))
 									{
-										rlInfo.idKeys[i] = fia[j];
+										info.idKeys[i] = superIdKeys[j];
 									}
 								}
-								if (rlInfo.idKeys[i] != null)
+								if (info.idKeys[i] != null)
 								{
 									break;
 								}
