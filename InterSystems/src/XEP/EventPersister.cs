@@ -44,7 +44,7 @@ namespace InterSystems.XEP
 		internal bool local = true;
 
 		// version of the XEP protocol (corresponds to XEP_BASE_CURRENT_VERSION in ClassRecord.h)
-		internal string protocolVersion = "0";
+		internal string protocolVersion = PersisterFactory.PROTOCOL_VERSION;
 
 		// -------------------------------------------------
 		// core XEP calls
@@ -405,7 +405,7 @@ namespace InterSystems.XEP
 			validateStringParameter(className, "class name");
 			lock (this)
 			{
-				return local ? (Event) new LocalEvent(this, className, 0) : (Event) new RemoteEvent(this, className, 0);
+				return local ? (Event) new LocalEvent(this, className, Event.INDEX_MODE_ASYNC_ON) : (Event) new RemoteEvent(this, className, Event.INDEX_MODE_ASYNC_ON);
 			}
 		}
 
@@ -643,33 +643,33 @@ namespace InterSystems.XEP
 
 		internal Internal.FieldInfo[] getIdKeys(Type type)
 		{
-			Internal.ClassInfo rlInfo;
+			Internal.ClassInfo info;
 			lock (classInfo)
 			{
-				if (!classInfo.TryGetValue(type, out rlInfo))
+				if (!classInfo.TryGetValue(type, out info))
 				{
 					return null;
 				}
 			}
 
-			lock (rlInfo)
+			lock (info)
 			{
-				Internal.FieldInfo[] fieldInfoArray = rlInfo.idKeys;
+				Internal.FieldInfo[] fieldInfoArray = info.idKeys;
 
 				if (fieldInfoArray == null)
 				{
-					Type skType = type.BaseType;
+					Type baseType = type.BaseType;
 
-					if (skType == typeof(Object))
+					if (baseType == typeof(Object))
 					{
 						return null;
 					}
 
-					fieldInfoArray = getIdKeys(skType);
+					fieldInfoArray = getIdKeys(baseType);
 
 					if (fieldInfoArray != null)
 					{
-						rlInfo.idKeys = fieldInfoArray;
+						info.idKeys = fieldInfoArray;
 					}
 				}
 
@@ -726,27 +726,27 @@ namespace InterSystems.XEP
 
 		internal void validateSchema(Type type)
 		{
-			Internal.ClassInfo rlInfo;
+			Internal.ClassInfo info;
 
 			lock (this)
 			{
 				lock (classInfo)
 				{
-					if (!classInfo.TryGetValue(type, out rlInfo))
+					if (!classInfo.TryGetValue(type, out info))
 					{
-						rlInfo = new Internal.ClassInfo(type, this);
-						classInfo[type] = rlInfo;
+						info = new Internal.ClassInfo(type, this);
+						classInfo[type] = info;
 					}
 				}
 
 				string globalLastChanged = Internal.Generator.getClassLastCompiled(type);
 				string normalizedName = Internal.TypeMap.normalizeName(type.FullName);
-				rlInfo.cosClassName = normalizedName;
+				info.cosClassName = normalizedName;
 
 				Dictionary<string, string> fields = new Dictionary<string, string>();
-				string classLastChanged = getMetaData(type, rlInfo, normalizedName, fields);
+				string classLastChanged = getMetaData(type, info, normalizedName, fields);
 
-				Internal.FieldInfo[] fieldInfoArray = Internal.FieldInfo.getFieldInfo(this, type, rlInfo.flat);
+				Internal.FieldInfo[] fieldInfoArray = Internal.FieldInfo.getFieldInfo(this, type, info.flat);
 
 				if (classLastChanged != null)
 				{
@@ -756,7 +756,7 @@ namespace InterSystems.XEP
 
 				Type superType = type.BaseType;
 
-				if (!rlInfo.flat)
+				if (!info.flat)
 				{
 					for (; superType != null && superType != typeof(Object) && (!classInfo.ContainsKey(superType)); superType = superType.BaseType)
 					{
@@ -793,33 +793,33 @@ namespace InterSystems.XEP
 					}
 				}
 
-				if (rlInfo.idKeys == null)
+				if (info.idKeys == null)
 				{
 					//no ID attribute, no id field attributes
-					rlInfo.fieldInfo = fieldInfoArray;
-					rlInfo.processIdAttribute(fieldInfoArray);
+					info.fieldInfo = fieldInfoArray;
+					info.processIdAttribute(fieldInfoArray);
 				}
 				else
 				{
-					rlInfo.processIdKeys(fieldInfoArray, rlInfo);
+					info.processIdKeys(fieldInfoArray, info);
 
-					for (int i = 0; i < rlInfo.idKeys.Length; i++)
+					for (int i = 0; i < info.idKeys.Length; i++)
 					{
-						if (rlInfo.idKeys[i].type == null)
+						if (info.idKeys[i].type == null)
 						{
 							Type superIdClass = type;
 							while (superIdClass != typeof(Object))
 							{
 								superIdClass = superIdClass.BaseType;
-								Internal.FieldInfo[] fia = getClassInfo(superIdClass).idKeys;
-								for (int j = 0; j < fia.Length; j++)
+								Internal.FieldInfo[] superIdKeys = getClassInfo(superIdClass).idKeys;
+								for (int j = 0; j < superIdKeys.Length; j++)
 								{
-									if (fia[j].field.Equals(rlInfo.idKeys[i].field))
+									if (superIdKeys[j].field.Equals(info.idKeys[i].field))
 									{
-										rlInfo.idKeys[i] = fia[j];
+										info.idKeys[i] = superIdKeys[j];
 									}
 								}
-								if (rlInfo.idKeys[i] != null)
+								if (info.idKeys[i] != null)
 								{
 									break;
 								}

@@ -9,7 +9,7 @@ namespace InterSystems.XEP
 		private const byte NETODBC_XEP_BULKFETCH = 87;
 		private System.Collections.Generic.List<byte[]> parallelFetchList;
 		private System.Collections.Concurrent.ConcurrentDictionary<int, object> parallelFetchResults;
-		internal RemoteEvent(EventPersister p, string cn, int im) : base(p, cn, im)
+		internal RemoteEvent(EventPersister persister, string className, int indexMode) : base(persister, className, indexMode)
 		{
 		}
 		internal override byte[] getData(ClassInfo classInfo, long id)
@@ -78,7 +78,7 @@ namespace InterSystems.XEP
 			string str = "";
 			for (int i = 0; i < (idKeys.Length - 1); ++i)
 			{
-				str += "\"" + idKeys[i].ToString().ToString().Replace("\"", "\"\"") + "\",";
+				str += "\"" + idKeys[i].ToString().Replace("\"", "\"\"") + "\",";
 			}
 			str += "\"" + idKeys[idKeys.Length - 1].ToString().Replace("\"", "\"\"") + "\"";
 			return str;
@@ -164,7 +164,7 @@ namespace InterSystems.XEP
 				throw new XEPException(parallelFault);
 			}
 		}
-		internal object[] remoteBulkFetch(CacheADOConnection adoNETConnection, int acn, ClassInfo
+		internal object[] remoteBulkFetch(CacheADOConnection adoNETConnection, int cursorNumber, ClassInfo
 			 classInfo, string sqlText, object[] parameters, int splitFactor)
 		{
 			parallelFetchResults = new System.Collections.Concurrent.ConcurrentDictionary<int, object>();
@@ -174,15 +174,12 @@ namespace InterSystems.XEP
 			{
 				lock (Util.buffer)
 				{
-					int len;
-					len = Util.writeParameters(persister, classInfo.cosClassName, parameters);
-					Util.writeHeader(NETODBC_XEP_BULKFETCH, len, 0, acn);
+					int len = Util.writeParameters(persister, classInfo.cosClassName, parameters);
+					Util.writeHeader(NETODBC_XEP_BULKFETCH, len, 0, cursorNumber);
 					var serList = adoNETConnection.xepCallReturnListByteArrays(Util.buffer, len);
 					for (int i = 0; i < serList.Count; i++)
 					{
-						byte[] serBytes;
-						serBytes = serList[i];
-						list.setAuxList(serBytes);
+						list.setAuxList(serList[i]);
 						while (!list.atEnd())
 						{
 							serListNew.Add(list.getBytes());

@@ -13,13 +13,13 @@ namespace InterSystems.XEP.Internal
 		private EventPersister persister;
 		private XMLClassGenerator codeGenerator;
 		private bool flatMode = true;
-		internal Generator(EventPersister p)
+		internal Generator(EventPersister persister)
 		{
-			persister = p;
+			this.persister = persister;
 		}
-		internal void setImportMode(bool im)
+		internal void setImportMode(bool flat)
 		{
-			flatMode = im;
+			flatMode = flat;
 		}
 		internal List<string> generate(string className, Type type)
 		{
@@ -402,9 +402,9 @@ namespace InterSystems.XEP.Internal
 		}
 		private bool extentEmpty(string className)
 		{
-			var r = persister.CallFunction("IsExtentEmpty", "%apiXEP", new Object[] { 
+			var result = persister.CallFunction("IsExtentEmpty", "%apiXEP", new Object[] { 
 				className });
-			return !r.Equals("0");
+			return !result.Equals("0");
 		}
 		private void cleanupExtent(string className)
 		{
