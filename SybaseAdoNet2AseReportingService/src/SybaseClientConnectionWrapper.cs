@@ -218,9 +218,7 @@ namespace Sybase.AdoNet2.AseReportingServices
         /// <returns></returns>
         private string AppendCredentials()
         {
-            string cnn = m_ConnectionString;
-
-            if (cnn == null)
+            if (m_ConnectionString == null)
             {
                 return m_ConnectionString;
             }
@@ -228,8 +226,7 @@ namespace Sybase.AdoNet2.AseReportingServices
             StringBuilder sb = new StringBuilder(m_ConnectionString);
             if (m_UserName != null)
             {
-                bool b = m_ConnectionString.Trim().EndsWith(";", StringComparison.Ordinal);
-                if (!b)
+                if (!m_ConnectionString.Trim().EndsWith(";", StringComparison.Ordinal))
                 {
                     sb.Append(";");
                 }
