@@ -49,9 +49,9 @@ internal partial class Module1
 		Module1.b(instance);
 		if ((flags & 1U) != 0U)
 		{
-			Module1.FreeMemory((void*)instance);
+			Module1.FreeMemory(instance);
 		}
-		return (void*)instance;
+		return instance;
 	}
 
 	internal unsafe static int GetLength(DocumentTextInternal.ab* instance)
@@ -190,7 +190,7 @@ internal partial class Module1
 			// before the exception leaves.
 			if (!completed)
 			{
-				Module1.FreeMemory((void*)copy);
+				Module1.FreeMemory(copy);
 			}
 		}
 		return result;
