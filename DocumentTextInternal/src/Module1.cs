@@ -63,7 +63,7 @@ internal partial class Module1
 	{
 		// A string record is two words: the length at offset 0 and a 32-bit pointer to the
 		// characters at offset 4, returned without copying.
-		return (sbyte*)*(int*)((ulong)((long)instance + 4L));
+		return (sbyte*)*(int*)((long)instance + 4L);
 	}
 
 	internal unsafe static int IsString(DocumentTextInternal.aa* instance)
@@ -80,21 +80,21 @@ internal partial class Module1
 	{
 		// The tag is not checked here, so call IsString first; the pointer is read as a 32-bit
 		// word from the offset 8 slot.
-		return (DocumentTextInternal.ab*)*(int*)((ulong)((long)instance + 8L));
+		return (DocumentTextInternal.ab*)*(int*)((long)instance + 8L);
 	}
 
 	internal unsafe static DocumentTextInternal.ac* GetCollection(DocumentTextInternal.aa* instance)
 	{
 		// Reads the same slot as GetString, so the two differ only in the pointer type they
 		// return; check IsDictionary first.
-		return (DocumentTextInternal.ac*)*(int*)((ulong)((long)instance + 8L));
+		return (DocumentTextInternal.ac*)*(int*)((long)instance + 8L);
 	}
 
 	internal unsafe static DocumentTextInternal.aa* Fetch(DocumentTextInternal.ao* instance, DocumentTextInternal.aa* result)
 	{
 		// Hands the 32-bit word at offset 24 and the caller's result buffer to Module1.a and
 		// returns what it returns.
-		return Module1.a(*(int*)((ulong)((long)instance + 24L)), result);
+		return Module1.a(*(int*)((long)instance + 24L), result);
 	}
 
 	/// <summary>
@@ -103,13 +103,13 @@ internal partial class Module1
 	internal unsafe static DocumentTextInternal.cr* Clear(DocumentTextInternal.cr* instance)
 	{
 		*(int*)instance = 0;
-		*(int*)((ulong)((long)instance + 4L)) = 0;
-		*(int*)((ulong)((long)instance + 8L)) = 0;
-		*(int*)((ulong)((long)instance + 12L)) = 0;
-		*(int*)((ulong)((long)instance + 16L)) = 0;
-		*(int*)((ulong)((long)instance + 20L)) = 0;
-		*(int*)((ulong)((long)instance + 24L)) = 0;
-		*(int*)((ulong)((long)instance + 28L)) = 0;
+		*(int*)((long)instance + 4L) = 0;
+		*(int*)((long)instance + 8L) = 0;
+		*(int*)((long)instance + 12L) = 0;
+		*(int*)((long)instance + 16L) = 0;
+		*(int*)((long)instance + 20L) = 0;
+		*(int*)((long)instance + 24L) = 0;
+		*(int*)((long)instance + 28L) = 0;
 		return instance;
 	}
 
@@ -118,11 +118,11 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static DocumentTextInternal.cs* Initialize(DocumentTextInternal.cs* instance)
 	{
-		*(int*)((ulong)((long)instance + 4L)) = 1;
-		*(int*)((ulong)((long)instance + 8L)) = 0;
-		*(int*)((ulong)((long)instance + 12L)) = 0;
-		*(int*)((ulong)((long)instance + 16L)) = 0;
-		*(int*)((ulong)((long)instance + 20L)) = 1;
+		*(int*)((long)instance + 4L) = 1;
+		*(int*)((long)instance + 8L) = 0;
+		*(int*)((long)instance + 12L) = 0;
+		*(int*)((long)instance + 16L) = 0;
+		*(int*)((long)instance + 20L) = 1;
 		*(int*)instance = 0;
 		return instance;
 	}
@@ -145,8 +145,8 @@ internal partial class Module1
 	internal unsafe static DocumentTextInternal.ax* Clear(DocumentTextInternal.ax* instance)
 	{
 		*(int*)instance = 0;
-		*(int*)((ulong)((long)instance + 4L)) = 0;
-		*(int*)((ulong)((long)instance + 8L)) = 0;
+		*(int*)((long)instance + 4L) = 0;
+		*(int*)((long)instance + 8L) = 0;
 		return instance;
 	}
 
@@ -157,12 +157,12 @@ internal partial class Module1
 
 	internal unsafe static int GetLength(DocumentTextInternal.ax* instance)
 	{
-		return *(int*)((ulong)((long)instance + 8L));
+		return *(int*)((long)instance + 8L);
 	}
 
 	internal unsafe static int GetCount(DocumentTextInternal.dr* instance)
 	{
-		return *(int*)((ulong)((long)instance + 8L));
+		return *(int*)((long)instance + 8L);
 	}
 
 	internal unsafe static DocumentTextInternal.ab* Clone(DocumentTextInternal.ab* instance)
@@ -199,21 +199,21 @@ internal partial class Module1
 	internal unsafe static DocumentTextInternal.aa* InitializeInteger(DocumentTextInternal.aa* instance, int value)
 	{
 		*(int*)instance = 1;
-		*(int*)((ulong)((long)instance + 8L)) = value;
+		*(int*)((long)instance + 8L) = value;
 		return instance;
 	}
 
 	internal unsafe static DocumentTextInternal.aa* InitializeReal(DocumentTextInternal.aa* instance, double value)
 	{
 		*(int*)instance = 2;
-		*(double*)((ulong)((long)instance + 8L)) = value;
+		*(double*)((long)instance + 8L) = value;
 		return instance;
 	}
 
 	internal unsafe static DocumentTextInternal.aa* InitializeName(DocumentTextInternal.aa* instance, sbyte* value)
 	{
 		*(int*)instance = 4;
-		*(int*)((ulong)((long)instance + 8L)) = (int)Module1.a(value);
+		*(int*)((long)instance + 8L) = (int)Module1.a(value);
 		return instance;
 	}
 

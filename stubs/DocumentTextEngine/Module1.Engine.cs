@@ -44,7 +44,7 @@ internal partial class Module1
 	internal unsafe static DocumentTextInternal.ab* c(DocumentTextInternal.ab* copy, DocumentTextInternal.ab* source)
 	{
 		*(int*)copy = *(int*)source;
-		*(int*)((ulong)((long)copy + 4L)) = *(int*)((ulong)((long)source + 4L));
+		*(int*)((long)copy + 4L) = *(int*)((long)source + 4L);
 		return copy;
 	}
 }
