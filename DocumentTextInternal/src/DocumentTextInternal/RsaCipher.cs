@@ -15,18 +15,16 @@ namespace DocumentTextInternal {
 
 
 		public RsaCipher() {
-			RsaKeyFactory factory = new RsaKeyFactory();
-			keyFactory = factory;
-			provider = factory.CreateProvider();
+			keyFactory = new RsaKeyFactory();
+			provider = keyFactory.CreateProvider();
 		}
 
 		/// <summary>
 		/// Clear frees the provider's resources but does not set the field to null.
 		/// </summary>
 		public void ReleaseProvider() {
-			RSACryptoServiceProvider current = provider;
-			if (current != null) {
-				current.Clear();
+			if (provider != null) {
+				provider.Clear();
 			}
 		}
 
