@@ -20,27 +20,27 @@ namespace Sybase.VSIntegration4.ASE
             {
                 throw new ArgumentNullException("typeName");
             }
-            string[] array = null;
+            string[] parts = null;
             int identifierLength = AseDataObjectIdentifierResolver.GetIdentifierLength(typeName);
             if (identifierLength == -1)
             {
                 throw new NotSupportedException();
             }
-            array = new string[identifierLength];
+            parts = new string[identifierLength];
 
             if (identifier != null)
             {
-                int num = 0;
-                int num2 = 0;
+                int partIndex = 0;
+                int partStart = 0;
                 int i = 0;
-                char c = '\0';
+                char closingQuote = '\0';
                 while (i < identifier.Length)
                 {
-                    if (identifier[i] == '[' && c == '\0')
+                    if (identifier[i] == '[' && closingQuote == '\0')
                     {
-                        c = ']';
+                        closingQuote = ']';
                     }
-                    else if (identifier[i] == ']' && c == ']')
+                    else if (identifier[i] == ']' && closingQuote == ']')
                     {
                         if (i < identifier.Length - 1 && identifier[i + 1] == ']')
                         {
@@ -48,14 +48,14 @@ namespace Sybase.VSIntegration4.ASE
                         }
                         else
                         {
-                            c = '\0';
+                            closingQuote = '\0';
                         }
                     }
-                    else if (identifier[i] == '"' && c == '\0')
+                    else if (identifier[i] == '"' && closingQuote == '\0')
                     {
-                        c = '"';
+                        closingQuote = '"';
                     }
-                    else if (identifier[i] == '"' && c == '"')
+                    else if (identifier[i] == '"' && closingQuote == '"')
                     {
                         if (i < identifier.Length - 1 && identifier[i + 1] == '"')
                         {
@@ -63,43 +63,43 @@ namespace Sybase.VSIntegration4.ASE
                         }
                         else
                         {
-                            c = '\0';
+                            closingQuote = '\0';
                         }
                     }
-                    else if (identifier[i] == '.' && c == '\0')
+                    else if (identifier[i] == '.' && closingQuote == '\0')
                     {
-                        if (num == array.Length)
+                        if (partIndex == parts.Length)
                         {
                             throw new FormatException();
                         }
-                        array[num] = identifier.Substring(num2, i - num2);
-                        num++;
-                        num2 = i + 1;
+                        parts[partIndex] = identifier.Substring(partStart, i - partStart);
+                        partIndex++;
+                        partStart = i + 1;
                     }
                     i++;
                 }
                 if (identifier.Length > 0)
                 {
-                    if (num == array.Length)
+                    if (partIndex == parts.Length)
                     {
                         throw new FormatException();
                     }
-                    array[num] = identifier.Substring(num2);
+                    parts[partIndex] = identifier.Substring(partStart);
                 }
             }
-            int num3 = 0;
-            for (int j = array.Length - 1; j >= 0; j--)
+            int emptyParts = 0;
+            for (int j = parts.Length - 1; j >= 0; j--)
             {
-                if (array[j] != null)
+                if (parts[j] != null)
                 {
                     break;
                 }
-                num3++;
+                emptyParts++;
             }
-            string[] array2 = array;
-            array = new string[array2.Length];
-            Array.Copy(array2, 0, array, num3, array.Length - num3);
-            return array;
+            string[] unshiftedParts = parts;
+            parts = new string[unshiftedParts.Length];
+            Array.Copy(unshiftedParts, 0, parts, emptyParts, parts.Length - emptyParts);
+            return parts;
         }
 
         #endregion
@@ -110,24 +110,24 @@ namespace Sybase.VSIntegration4.ASE
             {
                 return null;
             }
-            string text = identifierPart.Trim();
-            if (text.StartsWith("["))
+            string part = identifierPart.Trim();
+            if (part.StartsWith("["))
             {
-                if (!text.EndsWith("]"))
+                if (!part.EndsWith("]"))
                 {
                     throw new FormatException();
                 }
-                return text.Substring(1, text.Length - 2).Replace("]]", "]");
+                return part.Substring(1, part.Length - 2).Replace("]]", "]");
             }
-            if (text.StartsWith("\""))
+            if (part.StartsWith("\""))
             {
-                if (!text.EndsWith("\""))
+                if (!part.EndsWith("\""))
                 {
                     throw new FormatException();
                 }
-                return text.Substring(1, text.Length - 2).Replace("\"\"", "\"");
+                return part.Substring(1, part.Length - 2).Replace("\"\"", "\"");
             }
-            return text;
+            return part;
         }
 
         protected override string FormatPart(string typeName, object identifierPart, bool withQuotes)
