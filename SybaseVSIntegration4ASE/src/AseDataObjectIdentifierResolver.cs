@@ -35,30 +35,30 @@ namespace Sybase.VSIntegration4.ASE
             {
                 throw new ArgumentNullException("typeName");
             }
-            object[] array = null;
-            int num= GetIdentifierLength(typeName);
-            if (num == -1)
+            object[] identifier = null;
+            int identifierLength= GetIdentifierLength(typeName);
+            if (identifierLength == -1)
             {
                 throw new NotSupportedException();
             }
-            array = new object[num];
+            identifier = new object[identifierLength];
             if (partialIdentifier != null)
             {
-                if (partialIdentifier.Length > num)
+                if (partialIdentifier.Length > identifierLength)
                 {
                     throw new InvalidOperationException();
                 }
-                partialIdentifier.CopyTo(array, num - partialIdentifier.Length);
+                partialIdentifier.CopyTo(identifier, identifierLength - partialIdentifier.Length);
             }
-            if (num > 0 && !(array[0] is string))
+            if (identifierLength > 0 && !(identifier[0] is string))
             {
-                array[0] = (_connection.SourceInformation["DefaultCatalog"] as string);
+                identifier[0] = (_connection.SourceInformation["DefaultCatalog"] as string);
             }
-            if (num > 1 && !(array[1] is string))
+            if (identifierLength > 1 && !(identifier[1] is string))
             {
-                array[1] = (_connection.SourceInformation["DefaultSchema"] as string);
+                identifier[1] = (_connection.SourceInformation["DefaultSchema"] as string);
             }
-            return array;
+            return identifier;
 
         }
 
@@ -72,36 +72,36 @@ namespace Sybase.VSIntegration4.ASE
 	       {
 		       return base.QuickContractIdentifier(typeName, fullIdentifier);
 	       }
-            object[] array = null;
+            object[] identifier = null;
             int identifierLength = GetIdentifierLength(typeName);
             if (identifierLength == -1)
             {
                 throw new NotSupportedException();
             }
 
-            array = new object[identifierLength];
+            identifier = new object[identifierLength];
 
             if (fullIdentifier != null)
             {
-                fullIdentifier.CopyTo(array, identifierLength - fullIdentifier.Length);
+                fullIdentifier.CopyTo(identifier, identifierLength - fullIdentifier.Length);
             }
-            if (array.Length > 0 && array[0] != null)
+            if (identifier.Length > 0 && identifier[0] != null)
             {
-                string text = _connection.SourceInformation["DefaultCatalog"] as string;
-                if (_connection.ObjectItemComparer.Compare("", array, 0, text) == 0)
+                string defaultCatalog = _connection.SourceInformation["DefaultCatalog"] as string;
+                if (_connection.ObjectItemComparer.Compare("", identifier, 0, defaultCatalog) == 0)
                 {
-                    array[0] = null;
+                    identifier[0] = null;
                 }
             }
-            if (array.Length > 1 && array[1] != null)
+            if (identifier.Length > 1 && identifier[1] != null)
             {
-                string text2 = _connection.SourceInformation["DefaultSchema"] as string;
-                if (_connection.ObjectItemComparer.Compare("", array, 1, text2) == 0)
+                string defaultSchema = _connection.SourceInformation["DefaultSchema"] as string;
+                if (_connection.ObjectItemComparer.Compare("", identifier, 1, defaultSchema) == 0)
                 {
-                    array[1] = null;
+                    identifier[1] = null;
                 }
             }
-            return array;
+            return identifier;
         }
         #region IdentifierLength
 
