@@ -107,8 +107,7 @@ namespace Sybase.VSIntegration4.ASE
 
         internal static int GetIdentifierLength(string typeName)
         {
-            string text = typeName;
-            switch (text)
+            switch (typeName)
             {
                 case "":
                     return 0;
