@@ -49,12 +49,12 @@ internal class AseDataObjectItemComparer : DataObjectItemComparer, IObjectWithSi
             {
                 throw new ArgumentNullException("typeName");
             }
-            string text = value as string;
+            string stringValue = value as string;
             if (!typeName.Equals("User", StringComparison.InvariantCultureIgnoreCase) && identifierPart == 0)
             {
-                return String.Compare(identifier[0] as string, text, !IsCaseSensitive,CultureInfo.CurrentCulture);
+                return String.Compare(identifier[0] as string, stringValue, !IsCaseSensitive,CultureInfo.CurrentCulture);
             }
-            return String.Compare(identifier[identifierPart] as string, text, !IsCaseSensitive, CultureInfo.CurrentCulture);
+            return String.Compare(identifier[identifierPart] as string, stringValue, !IsCaseSensitive, CultureInfo.CurrentCulture);
         }
         #endregion
         #region IObjectWithSite Members
