@@ -19,7 +19,7 @@ namespace RalreTra.Setup
         public void Run(string command)
         {
             RalreTra.Engine.Index.DatabaseSetup setup = new RalreTra.Engine.Index.DatabaseSetup();
-            m_prog.LogWrite("-=-=-=-=-=-=-=-=-=- Database Setup -=-=-=-=-=-=-=-=-=-=-", new object[0]);
+            m_prog.LogWrite("-=-=-=-=-=-=-=-=-=- Database Setup -=-=-=-=-=-=-=-=-=-=-");
             setup.RunSetupWizard();
         }
     }

@@ -20,7 +20,7 @@ namespace RalreTra.Setup
         public void Run(string command)
         {
             RalreTra.Engine.Index.DatabaseSetup setup = new RalreTra.Engine.Index.DatabaseSetup();
-            m_prog.LogWrite("-=-=-=-=-=-=-=-=-=- Running Repair Wizard -=-=-=-=-=-=-=-=-=-=-", new object[0]);
+            m_prog.LogWrite("-=-=-=-=-=-=-=-=-=- Running Repair Wizard -=-=-=-=-=-=-=-=-=-=-");
             setup.RunRepairWizard();
         }
 
