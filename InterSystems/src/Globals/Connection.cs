@@ -120,7 +120,7 @@ namespace InterSystems.Globals
 			ExceptionDispatcher ed = new ExceptionDispatcher(DispatchExceptions);
 			__exceptionDispatcher = ed;
 
-			if(ConnectionContext.threadingModel == 3) {
+			if(ConnectionContext.threadingModel == ConnectionContext.THREADING_MODEL_THREAD_SPECIFIC) {
 				__session = new ThreadSpecificSession(__impl);
 			} else {
 				__session = new NonThreadSpecificSession();
@@ -153,7 +153,7 @@ namespace InterSystems.Globals
 			try {
 				__implMethods.Connection_connectDotNetImpl(__impl, Marshal.GetFunctionPointerForDelegate(__exceptionDispatcher), wsObj, namespc.Length, wsObj1, user.Length, wsObj2, password.Length);
 			} catch(AccessViolationException) {
-				if( ConnectionContext.GetOption(1) == 3 )
+				if( ConnectionContext.GetOption(ConnectionContext.THREADING_MODEL) == ConnectionContext.THREADING_MODEL_THREAD_SPECIFIC )
 					throw new GlobalsException("Cannot connect. Thread-specific Connection requires Windows Vista or later.");
 				else
 					throw new GlobalsException("Internal error encountered while attempting to connect.");
@@ -227,7 +227,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (namespc == null)
-					throw new GlobalsException("Null namespace passed to Connection.setNamespace", 403);
+					throw new GlobalsException("Null namespace passed to Connection.setNamespace", GlobalsException.REQUIRED_PARAMETER_NULL);
 			short* wsObj = (short*)Marshal.StringToHGlobalUni(namespc);
 			try {
 				__implMethods.Connection_setNamespaceDotNetImpl(__impl, wsObj, namespc.Length);
@@ -320,7 +320,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started)
-					throw new GlobalsException("Must connect before calling Connection.CreateNodeReference()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CreateNodeReference()", GlobalsException.NOT_CONNECTED);
 
 				NodeReference n = __session.CreateNodeReference();
 
@@ -342,7 +342,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started)
-					throw new GlobalsException("Must connect before calling Connection.CreateNodeReference()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CreateNodeReference()", GlobalsException.NOT_CONNECTED);
 				NodeReference n;
 				if (name == null)
 					n = __session.CreateNodeReference();
@@ -366,7 +366,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started)
-					throw new GlobalsException("Must connect before calling Connection.CreateClassNodeReference()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CreateClassNodeReference()", GlobalsException.NOT_CONNECTED);
 
 				NodeReference n = __session.CreateClassNodeReference(GetCacheClassName(className));
 
@@ -401,7 +401,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (bufferSize <= 0)
-					throw new GlobalsException("Buffer size < 0 passed to Connection.CreateList", 404);
+					throw new GlobalsException("Buffer size < 0 passed to Connection.CreateList", GlobalsException.PARAMETER_OUT_OF_RANGE);
 				return __session.CreateList(bufferSize);
 			} finally {
 				if (lockTaken) Monitor.Exit(SyncLock);
@@ -425,7 +425,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started)
-					throw new GlobalsException("Must connect before calling Connection.CreateGlobalsDirectory()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CreateGlobalsDirectory()", GlobalsException.NOT_CONNECTED);
 				return new GlobalsDirectory(NextGlobalsDirectoryName(), __namespace, __impl);
 			} finally {
 				if (lockTaken) Monitor.Exit(SyncLock);
@@ -519,11 +519,11 @@ namespace InterSystems.Globals
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started) {
 					if (returnOption == RETURN_OPTION_BYTES)
-						throw new GlobalsException("Must connect before calling Connection.CallBytesFunction()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallBytesFunction()", GlobalsException.NOT_CONNECTED);
 					else if (returnOption == RETURN_OPTION_VALUELIST)
-						throw new GlobalsException("Must connect before calling Connection.CallListFunction()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallListFunction()", GlobalsException.NOT_CONNECTED);
 					else
-						throw new GlobalsException("Must connect before calling Connection.CallFunction()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallFunction()", GlobalsException.NOT_CONNECTED);
 				}
 				if (functionName == null || routineName == null) {
 					if (returnOption == RETURN_OPTION_BYTES)
@@ -665,7 +665,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started) {
-					throw new GlobalsException("Must connect before calling Connection.CallProcedure()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CallProcedure()", GlobalsException.NOT_CONNECTED);
 				}
 				if (procedureName == null || routineName == null) {
 					throw new GlobalsException("Procedure name and routine name passed to CallProcedure must not be null");
@@ -795,13 +795,13 @@ namespace InterSystems.Globals
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started) {
 					if (returnOption == RETURN_OPTION_BYTES)
-						throw new GlobalsException("Must connect before calling Connection.CallBytesClassMethod()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallBytesClassMethod()", GlobalsException.NOT_CONNECTED);
 					else if (returnOption == RETURN_OPTION_VALUELIST)
-						throw new GlobalsException("Must connect before calling Connection.CallListClassMethod()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallListClassMethod()", GlobalsException.NOT_CONNECTED);
 					else if (returnOption == RETURN_OPTION_VOID)
-						throw new GlobalsException("Must connect before calling Connection.CallVoidClassMethod()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallVoidClassMethod()", GlobalsException.NOT_CONNECTED);
 					else
-						throw new GlobalsException("Must connect before calling Connection.CallClassMethod()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallClassMethod()", GlobalsException.NOT_CONNECTED);
 				}
 				if (className == null || methodName == null) {
 					if (returnOption == RETURN_OPTION_BYTES)

@@ -221,7 +221,7 @@ public virtual void Refresh()
     if (__closed) {
       throw new GlobalsException(
          "Cannot use instance of GlobalsDirectory after " +
-         "close() has been called", 402);
+         "close() has been called", GlobalsException.METHOD_CALLED_AFTER_CLOSE);
     }
 
    // Get the current subscript so that the iteration state can be retained.

@@ -204,7 +204,7 @@ namespace InterSystems.Globals
 				if( name == null )
 				{
 					throw new GlobalsException( "Name passed to NodeReference.setName is null",
-						403 );
+						GlobalsException.REQUIRED_PARAMETER_NULL );
 				}
 
 				unsafe {
@@ -229,7 +229,7 @@ namespace InterSystems.Globals
 				if( name == null )
 				{
 					throw new GlobalsException( "Name passed to NodeReference.setNameNoValidate is null",
-						403 );
+						GlobalsException.REQUIRED_PARAMETER_NULL );
 				}
 
 				unsafe {

@@ -69,7 +69,7 @@ sealed internal class SingleProcessSocket {
                 (short *)(void *)exeNamePtr, exeName.Length);
             __isConnected = true;
         } catch (AccessViolationException) {
-            if (ConnectionContext.GetOption(1) == 3) {
+            if (ConnectionContext.GetOption(ConnectionContext.THREADING_MODEL) == ConnectionContext.THREADING_MODEL_THREAD_SPECIFIC) {
                 throw new GlobalsException("Cannot connect. Thread-specific Connection requires Windows Vista or later.");
             } else {
                 throw new GlobalsException("Internal error encountered while attempting to connect.");
