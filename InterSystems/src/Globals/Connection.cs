@@ -457,7 +457,7 @@ namespace InterSystems.Globals
 			short* pszRoutineName = null;
 			short** pszArgs = (short**)0;
 			if (argLength > 0) {
-				pszArgs = (short**)((IntPtr)Marshal.AllocHGlobal(argLength * sizeof(short*)));
+				pszArgs = (short**)Marshal.AllocHGlobal(argLength * sizeof(short*));
 			}
 
 			int i = 0;
@@ -467,7 +467,7 @@ namespace InterSystems.Globals
 
 				for (; i < argLength; i++) {
 					if (args[i] == null)
-						pszArgs[i] = (short*)((IntPtr)0);
+						pszArgs[i] = null;
 					else
 						pszArgs[i] = (short*)Marshal.StringToHGlobalUni(args[i]);
 				}
@@ -546,8 +546,8 @@ namespace InterSystems.Globals
 				} else {
 					argLength = args.Length;
 					if (argLength > 0) {
-						argValues = (MDS_ARG*)((IntPtr)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength));
-						paramTypes = (byte*)((IntPtr)Marshal.AllocHGlobal(argLength));
+						argValues = (MDS_ARG*)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength);
+						paramTypes = (byte*)Marshal.AllocHGlobal(argLength);
 					}
 				}
 				int i = 0;
@@ -564,26 +564,26 @@ namespace InterSystems.Globals
 							argValues[i].stringArg = (short*)Marshal.StringToHGlobalUni((String)o);
 							paramTypes[i] = ARG_TYPE_STRING ;
 							if (paramLengths == null) {
-								paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+								paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 							}
 							paramLengths[i] = ((String)o).Length;
 						} else if (o is byte[]) {
 							paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 							if (paramLengths == null) {
-								paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+								paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 							}
 							paramLengths[i] = ((byte[])o).Length;
-							argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(((byte[])o).Length));
+							argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(((byte[])o).Length);
 							Marshal.Copy((byte[])o, 0, (IntPtr)argValues[i].bytesArg, ((byte[])o).Length);
 						} else if (o is ByteArrayRegion) {
 							paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 							if (paramLengths == null) {
-								paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+								paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 							}
 							int len = ((ByteArrayRegion)o).Length;
 							int offset = ((ByteArrayRegion)o).Offset;
 							paramLengths[i] = len;
-							argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(len));
+							argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(len);
 							try {
 								Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 							} catch (Exception e) {
@@ -683,8 +683,8 @@ namespace InterSystems.Globals
 			} else {
 				argLength = args.Length;
 				if (argLength > 0) {
-					argValues = (MDS_ARG*)((IntPtr)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength));
-					paramTypes = (byte*)((IntPtr)Marshal.AllocHGlobal(argLength));
+					argValues = (MDS_ARG*)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength);
+					paramTypes = (byte*)Marshal.AllocHGlobal(argLength);
 				}
 			}
 			int i = 0;
@@ -701,26 +701,26 @@ namespace InterSystems.Globals
 						argValues[i].stringArg = (short*)Marshal.StringToHGlobalUni((String)o);
 						paramTypes[i] = ARG_TYPE_STRING ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						paramLengths[i] = ((String)o).Length;
 					} else if (o is byte[]) {
 						paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						paramLengths[i] = ((byte[])o).Length;
-						argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(((byte[])o).Length));
+						argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(((byte[])o).Length);
 						Marshal.Copy((byte[])o, 0, (IntPtr)argValues[i].bytesArg, ((byte[])o).Length);
 					} else if (o is ByteArrayRegion) {
 					       	paramTypes[i] = ARG_TYPE_BYTE_ARRAY  ;
 						if(paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						int len = ((ByteArrayRegion)o).Length;
 						int offset = ((ByteArrayRegion)o).Offset;
 						paramLengths[i] = len;
-						argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(len));
+						argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(len);
 						try {
 							Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 						} catch (Exception e) {
@@ -826,8 +826,8 @@ namespace InterSystems.Globals
 			} else {
 				argLength = args.Length;
 				if (argLength > 0) {
-					argValues = (MDS_ARG*)((IntPtr)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength));
-					paramTypes = (byte*)((IntPtr)Marshal.AllocHGlobal(argLength));
+					argValues = (MDS_ARG*)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength);
+					paramTypes = (byte*)Marshal.AllocHGlobal(argLength);
 				}
 			}
 
@@ -844,26 +844,26 @@ namespace InterSystems.Globals
 						argValues[i].stringArg = (short*)Marshal.StringToHGlobalUni((String)o);
 						paramTypes[i] = ARG_TYPE_STRING ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						paramLengths[i] = ((String)o).Length;
 					} else if (o is byte[]) {
 						paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						paramLengths[i] = ((byte[])o).Length;
-						argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(((byte[])o).Length));
+						argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(((byte[])o).Length);
 						Marshal.Copy((byte[])o, 0, (IntPtr)argValues[i].bytesArg, ((byte[])o).Length);
 					} else if (o is ByteArrayRegion) {
 						paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						int len = ((ByteArrayRegion)o).Length;
 						int offset = ((ByteArrayRegion)o).Offset;
 						paramLengths[i] = len;
-						argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(len));
+						argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(len);
 						try {
 							Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 						} catch (Exception e) {
@@ -989,7 +989,7 @@ namespace InterSystems.Globals
 				} else {
 					argLength = args.Length;
 					if (argLength > 0) {
-						pszArgs = (short**)((IntPtr)Marshal.AllocHGlobal(argLength * sizeof(short*)));
+						pszArgs = (short**)Marshal.AllocHGlobal(argLength * sizeof(short*));
 					}
 				}
 
@@ -1000,9 +1000,9 @@ namespace InterSystems.Globals
 
 					for (; i < argLength; i++) {
 						if (args[i] == null)
-							pszArgs[i] = (short*)((IntPtr)0);
+							pszArgs[i] = null;
 						else
-							pszArgs[i] = (short*)Marshal.StringToHGlobalUni((String)args[i]);
+							pszArgs[i] = (short*)Marshal.StringToHGlobalUni(args[i]);
 					}
 					short* ws = __implMethods.Connection_callCOSFunctionDotNetImpl(__impl, pszFunctionName, functionName.Length, pszRoutineName, routineName.Length, pszArgs, argLength, &len);
 					if (ws != null)
@@ -1063,7 +1063,7 @@ namespace InterSystems.Globals
 							BindingFlags.InvokeMethod,
 							null, __ADOConnection, null);
 					}
-					return (DbConnection)__ADOConnection;
+					return __ADOConnection;
 				} catch (Exception e) {
 					throw new GlobalsException("Error creating ADO connection: "
 						+ e.Message);
