@@ -266,7 +266,7 @@ namespace InterSystems.Globals
 					__outputBufferSize = 0;
 				}
 				__implMethods.NodeReference_closeDotNetImpl( __impl );
-				__impl = (long)0;
+				__impl = 0;
 			}
 		}
 
@@ -297,7 +297,7 @@ namespace InterSystems.Globals
 						retObject = (int)retRef;
 					} else if( retType == CACHE_IEEE_DBL )
 					{
-						retObject = (Object)retDouble;
+						retObject = retDouble;
 					}
 				}
 				finally
@@ -336,7 +336,7 @@ namespace InterSystems.Globals
 						retObject = (int)retRef;
 					} else if( retType == CACHE_IEEE_DBL )
 					{
-						retObject = (Object)retDouble;
+						retObject = retDouble;
 					}
 				}
 				finally
@@ -547,7 +547,7 @@ namespace InterSystems.Globals
 			{
 				long listImpl = __implMethods.NodeReference_getListDotNetImpl( __impl );
 
-				if( listImpl == (long)0 )
+				if( listImpl == 0 )
 				{
 					return null;
 				} else
@@ -561,7 +561,7 @@ namespace InterSystems.Globals
 		{
 			lock( SyncLock )
 			{
-				long listImpl = (long)0;
+				long listImpl = 0;
 
 				try
 				{
@@ -573,7 +573,7 @@ namespace InterSystems.Globals
 					__implMethods.NodeReference_setSubscriptCountDotNetImpl( __impl, __subscriptCount );
 				}
 
-				if( listImpl == (long)0 )
+				if( listImpl == 0 )
 				{
 					return null;
 				} else
@@ -793,10 +793,10 @@ namespace InterSystems.Globals
 		{
 			lock( SyncLock )
 			{
-				long retRef = (long)0;
+				long retRef = 0;
 				if( value == null || offset >= value.Length )
 				{
-					return (long)0;
+					return 0;
 				}
 				unsafe {
 					if( offset + length > value.Length )
@@ -805,7 +805,7 @@ namespace InterSystems.Globals
 					}
 					if( length == 0 )
 					{
-						return (long)0;
+						return 0;
 					}
 					if( length > __outputBufferSize )
 					{
@@ -1097,7 +1097,7 @@ namespace InterSystems.Globals
 		{
 			lock( SyncLock )
 			{
-				long retValue = (long)0;
+				long retValue = 0;
 				try
 				{
 					AppendTemporarySubscripts( subscripts );
@@ -1407,21 +1407,21 @@ namespace InterSystems.Globals
 					if( retType == CACHE_WSTRING )
 					{
 						String retString = Marshal.PtrToStringUni( (IntPtr)retLocation, retLength );
-						return (Object)retString;
+						return retString;
 					}
 
 					if( retType == CACHE_INT )
 					{
-						return (Object)retLocation;
+						return retLocation;
 					}
 					if( retType == CACHE_INT4 )
 					{
-						return (Object)(int) retLocation;
+						return (int) retLocation;
 					}
 
 					if( retType == CACHE_IEEE_DBL )
 					{
-						return (Object)retDouble;
+						return retDouble;
 					}
 
 					return null; // unknown type of object retrieved
@@ -1556,7 +1556,7 @@ namespace InterSystems.Globals
 				return null;
 
 			//--- check if first char is a parenthesis 
-			int idx = refString.IndexOf( (char)'(' ) + 1;
+			int idx = refString.IndexOf( '(' ) + 1;
 			if( idx == 0 )
 				return new Object[0];
 
@@ -1583,10 +1583,10 @@ namespace InterSystems.Globals
 				idx2 = IndexOfUnquoted( refString, (char)endSubscriptIDX, idx );
 				if( refString[idx] == '\"' && refString[idx2 - 1] == '\"' )
 				{
-					retValue[idx3] = (Object)refString.Substring( idx + 1, idx2 - idx - 2 ).Replace( "\"\"", "\"" );
+					retValue[idx3] = refString.Substring( idx + 1, idx2 - idx - 2 ).Replace( "\"\"", "\"" );
 				} else
 				{
-					retValue[idx3] = (Object)refString.Substring( idx, idx2 - idx );
+					retValue[idx3] = refString.Substring( idx, idx2 - idx );
 				}
 				idx = idx2 + 1;
 			}
