@@ -247,13 +247,13 @@ public class ConnectionContext
             char* lpPathName = null;
             try
             {
-               lpPathName = (char*)(void*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi (dll);
+               lpPathName = (char*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi (dll);
 
                SetDllDirectory( lpPathName );
             }
             finally
             {
-               System.Runtime.InteropServices.Marshal.FreeHGlobal( (System.IntPtr)(void*)lpPathName);
+               System.Runtime.InteropServices.Marshal.FreeHGlobal( (System.IntPtr)lpPathName);
             }
          }
          
@@ -299,7 +299,7 @@ public class ConnectionContext
 //////////////////////////////////////////////////////////////////////////
   internal static String GetGlobalsHome()
    {
-      String home = (String)Environment.GetEnvironmentVariable( "GLOBALS_HOME" );
+      String home = Environment.GetEnvironmentVariable( "GLOBALS_HOME" );
       if (home == null)
       {
          throw new GlobalsException("Environment variable GLOBALS_HOME is not set");

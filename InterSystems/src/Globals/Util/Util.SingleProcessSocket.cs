@@ -63,10 +63,10 @@ sealed internal class SingleProcessSocket {
             // Lengths are passed in characters, matching the UTF-16 strings allocated above.
             this.__impl = SingleProcessSocket.__implMethods.SingleProcessSocket_connectDotNetImpl(
                 Marshal.GetFunctionPointerForDelegate(__exceptionDispatcher),
-                (short *)(void *)namespcPtr, namespc.Length,
-                (short *)(void *)userPtr, user.Length,
-                (short *)(void *)passwordPtr, password.Length,
-                (short *)(void *)exeNamePtr, exeName.Length);
+                (short *)namespcPtr, namespc.Length,
+                (short *)userPtr, user.Length,
+                (short *)passwordPtr, password.Length,
+                (short *)exeNamePtr, exeName.Length);
             __isConnected = true;
         } catch (AccessViolationException) {
             if (ConnectionContext.GetOption(ConnectionContext.THREADING_MODEL) == ConnectionContext.THREADING_MODEL_THREAD_SPECIFIC) {

@@ -70,7 +70,7 @@ sealed internal class SingleProcessStream: Stream {
         // bytes into the unmanaged buffer.
         if (length > __outputBufferSize) GrowOutputBuffer(length);
         Marshal.Copy(buffer, offset, __outputBuffer, length);
-        __implMethods.SingleProcessStream_writeDotNetImpl(__impl, (char *)(void *)__outputBuffer, length);
+        __implMethods.SingleProcessStream_writeDotNetImpl(__impl, (char *)__outputBuffer, length);
     }
 
     /// <summary>
@@ -91,7 +91,7 @@ sealed internal class SingleProcessStream: Stream {
         int bufferLength = buffer.Length - offset; // amount of space left in buffer
         if (length > bufferLength) length = bufferLength;
         if (length > __inputBufferSize) GrowInputBuffer(length);
-        Int32 res = __implMethods.SingleProcessStream_readDotNetImpl(__impl, (char *)(void *)__inputBuffer, length);
+        Int32 res = __implMethods.SingleProcessStream_readDotNetImpl(__impl, (char *)__inputBuffer, length);
         Marshal.Copy(__inputBuffer, buffer, offset, length);
         return res;
     }
