@@ -117,8 +117,7 @@ namespace InterSystems.Globals
 
 
 			// Create exception dispatching routine
-			ExceptionDispatcher ed = new ExceptionDispatcher(DispatchExceptions);
-			__exceptionDispatcher = ed;
+			__exceptionDispatcher = new ExceptionDispatcher(DispatchExceptions);
 
 			if(ConnectionContext.threadingModel == ConnectionContext.THREADING_MODEL_THREAD_SPECIFIC) {
 				__session = new ThreadSpecificSession(__impl);
@@ -308,8 +307,7 @@ namespace InterSystems.Globals
 			bool lockTaken = false;
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
-				int level = __implMethods.Connection_transactionLevelDotNetImpl(__impl);
-				return level;
+				return __implMethods.Connection_transactionLevelDotNetImpl(__impl);
 			} finally {
 				if (lockTaken) Monitor.Exit(SyncLock);
 			}

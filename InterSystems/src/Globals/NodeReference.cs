@@ -1406,8 +1406,7 @@ namespace InterSystems.Globals
 
 					if( retType == CACHE_WSTRING )
 					{
-						String retString = Marshal.PtrToStringUni( (IntPtr)retLocation, retLength );
-						return retString;
+						return Marshal.PtrToStringUni( (IntPtr)retLocation, retLength );
 					}
 
 					if( retType == CACHE_INT )

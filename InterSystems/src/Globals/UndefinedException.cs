@@ -15,7 +15,7 @@ public class UndefinedException:GlobalsException {
 	/// <summary>
 	/// Default constructor creates  a message indicating the node was undefined.
 	/// </summary>
-	public UndefinedException():base(new System.Text.StringBuilder("<UNDEFINED>").ToString()) {
+	public UndefinedException():base("<UNDEFINED>") {
 	}
 
 	/// <summary>
