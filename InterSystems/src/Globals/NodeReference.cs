@@ -1555,39 +1555,39 @@ namespace InterSystems.Globals
 				return null;
 
 			//--- check if first char is a parenthesis 
-			int idx = refString.IndexOf( '(' ) + 1;
-			if( idx == 0 )
+			int start = refString.IndexOf( '(' ) + 1;
+			if( start == 0 )
 				return new Object[0];
 
 			//--- get subscript count
 			int subCnt = 1;
-			int idx2 = IndexOfUnquoted( refString, ',', 0 );
-			while( idx2 > 0 )
+			int end = IndexOfUnquoted( refString, ',', 0 );
+			while( end > 0 )
 			{
-				idx2 = IndexOfUnquoted( refString, ',', idx2 + 1 );
+				end = IndexOfUnquoted( refString, ',', end + 1 );
 				subCnt++;
 			}
 			retValue = new Object[subCnt];
 
-			int endSubscriptIDX;
-			for( int idx3 = 0; idx3 < subCnt; idx3++ )
+			char endDelimiter;
+			for( int i = 0; i < subCnt; i++ )
 			{
-				if( idx3 + 1 == subCnt )
+				if( i + 1 == subCnt )
 				{
-					endSubscriptIDX = ')';
+					endDelimiter = ')';
 				} else
 				{
-					endSubscriptIDX = ',';
+					endDelimiter = ',';
 				}
-				idx2 = IndexOfUnquoted( refString, (char)endSubscriptIDX, idx );
-				if( refString[idx] == '\"' && refString[idx2 - 1] == '\"' )
+				end = IndexOfUnquoted( refString, endDelimiter, start );
+				if( refString[start] == '\"' && refString[end - 1] == '\"' )
 				{
-					retValue[idx3] = refString.Substring( idx + 1, idx2 - idx - 2 ).Replace( "\"\"", "\"" );
+					retValue[i] = refString.Substring( start + 1, end - start - 2 ).Replace( "\"\"", "\"" );
 				} else
 				{
-					retValue[idx3] = refString.Substring( idx, idx2 - idx );
+					retValue[i] = refString.Substring( start, end - start );
 				}
-				idx = idx2 + 1;
+				start = end + 1;
 			}
 			return retValue;
 		}
