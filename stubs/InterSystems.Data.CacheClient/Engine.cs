@@ -200,10 +200,10 @@ namespace InterSystems.Data.CacheClient
 		public static void NodeReference_setDoubleSubscriptDotNetImpl(long impl, int subscrNum, double val) => SetSub(impl, subscrNum, val);
 		public static void NodeReference_setStringSubscriptDotNetImpl(long impl, int subscrNum, short* valRef, int len) => SetSub(impl, subscrNum, Str(valRef, len));
 
-		public static void NodeReference_setSubscriptCountDotNetImpl(long impl, int num)
+		public static void NodeReference_setSubscriptCountDotNetImpl(long impl, int count)
 		{
 			var subs = H<NRef>(impl).Subs;
-			if (num < subs.Count) subs.RemoveRange(num, subs.Count - num);
+			if (count < subs.Count) subs.RemoveRange(count, subs.Count - count);
 		}
 
 		static object Sub(long impl, int n)
@@ -237,10 +237,10 @@ namespace InterSystems.Data.CacheClient
 			else C(r).S.KillNode(r.Name, Subs(r));
 		}
 
-		public static long NodeReference_incrementDotNetImpl(long impl, int num)
+		public static long NodeReference_incrementDotNetImpl(long impl, int number)
 		{
 			NRef r = H<NRef>(impl);
-			return C(r).S.Db.Increment(r.Name, Subs(r), num);
+			return C(r).S.Db.Increment(r.Name, Subs(r), number);
 		}
 
 		static short* Order(long impl, int* stringLen, int dir)

@@ -219,10 +219,10 @@ namespace InterSystems.Globals
 		}
 
 		[System.Runtime.InteropServices.DllImport("mdsdotnet.dll")]
-		private static extern void isc_globals_NodeReference_setSubscriptCountDotNetImpl(long impl, int num);
-		internal virtual void NodeReference_setSubscriptCountDotNetImpl(long impl, int num)
+		private static extern void isc_globals_NodeReference_setSubscriptCountDotNetImpl(long impl, int count);
+		internal virtual void NodeReference_setSubscriptCountDotNetImpl(long impl, int count)
 		{
-			isc_globals_NodeReference_setSubscriptCountDotNetImpl(impl, num);
+			isc_globals_NodeReference_setSubscriptCountDotNetImpl(impl, count);
 		}
 
 		[System.Runtime.InteropServices.DllImport("mdsdotnet.dll")]
@@ -275,10 +275,10 @@ namespace InterSystems.Globals
 		}
 
 		[System.Runtime.InteropServices.DllImport("mdsdotnet.dll")]
-		private static extern long isc_globals_NodeReference_incrementDotNetImpl(long impl, int num);
-		internal virtual long NodeReference_incrementDotNetImpl(long impl, int num)
+		private static extern long isc_globals_NodeReference_incrementDotNetImpl(long impl, int number);
+		internal virtual long NodeReference_incrementDotNetImpl(long impl, int number)
 		{
-			return isc_globals_NodeReference_incrementDotNetImpl(impl, num);
+			return isc_globals_NodeReference_incrementDotNetImpl(impl, number);
 		}
 
 		[System.Runtime.InteropServices.DllImport("mdsdotnet.dll")]
@@ -373,10 +373,10 @@ namespace InterSystems.Globals
 		}
 
 		[System.Runtime.InteropServices.DllImport("mdsdotnet.dll")]
-		private static extern void isc_globals_NodeReference_setECPModeDotNetImpl(long impl, int mode, int param);
-		internal virtual void NodeReference_setECPModeDotNetImpl(long impl, int mode, int param)
+		private static extern void isc_globals_NodeReference_setECPModeDotNetImpl(long impl, int mode, int rangeSize);
+		internal virtual void NodeReference_setECPModeDotNetImpl(long impl, int mode, int rangeSize)
 		{
-			isc_globals_NodeReference_setECPModeDotNetImpl(impl, mode, param);
+			isc_globals_NodeReference_setECPModeDotNetImpl(impl, mode, rangeSize);
 		}
 
 		[System.Runtime.InteropServices.DllImport("mdsdotnet.dll")]

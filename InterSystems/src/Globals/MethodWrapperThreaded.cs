@@ -250,11 +250,11 @@ namespace InterSystems.Globals
         }
 
         [DllImport("mdsdotnett.dll")]
-        private static extern void isc_globals_NodeReference_setSubscriptCountDotNetImpl(long impl, int num);
+        private static extern void isc_globals_NodeReference_setSubscriptCountDotNetImpl(long impl, int count);
 
-        internal override void NodeReference_setSubscriptCountDotNetImpl(long impl, int num)
+        internal override void NodeReference_setSubscriptCountDotNetImpl(long impl, int count)
         {
-            isc_globals_NodeReference_setSubscriptCountDotNetImpl(impl, num);
+            isc_globals_NodeReference_setSubscriptCountDotNetImpl(impl, count);
         }
 
         [DllImport("mdsdotnett.dll")]
@@ -314,11 +314,11 @@ namespace InterSystems.Globals
         }
 
         [DllImport("mdsdotnett.dll")]
-        private static extern long isc_globals_NodeReference_incrementDotNetImpl(long impl, int num);
+        private static extern long isc_globals_NodeReference_incrementDotNetImpl(long impl, int number);
 
-        internal override long NodeReference_incrementDotNetImpl(long impl, int num)
+        internal override long NodeReference_incrementDotNetImpl(long impl, int number)
         {
-            return isc_globals_NodeReference_incrementDotNetImpl(impl, num);
+            return isc_globals_NodeReference_incrementDotNetImpl(impl, number);
         }
 
         [DllImport("mdsdotnett.dll")]
@@ -426,11 +426,11 @@ namespace InterSystems.Globals
         }
 
         [DllImport("mdsdotnett.dll")]
-        private static extern void isc_globals_NodeReference_setECPModeDotNetImpl(long impl, int mode, int param);
+        private static extern void isc_globals_NodeReference_setECPModeDotNetImpl(long impl, int mode, int rangeSize);
 
-        internal override void NodeReference_setECPModeDotNetImpl(long impl, int mode, int param)
+        internal override void NodeReference_setECPModeDotNetImpl(long impl, int mode, int rangeSize)
         {
-            isc_globals_NodeReference_setECPModeDotNetImpl(impl, mode, param);
+            isc_globals_NodeReference_setECPModeDotNetImpl(impl, mode, rangeSize);
         }
 
         [DllImport("mdsdotnett.dll")]

@@ -1837,11 +1837,11 @@ namespace InterSystems.Globals
 			}
 		}
 
-		internal void SetECPMode( int mode, int param )
+		internal void SetECPMode( int mode, int rangeSize )
 		{
 			lock( SyncLock )
 			{
-				__implMethods.NodeReference_setECPModeDotNetImpl( __impl, mode, param );
+				__implMethods.NodeReference_setECPModeDotNetImpl( __impl, mode, rangeSize );
 			}
 		}
 
