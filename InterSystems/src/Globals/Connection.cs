@@ -146,20 +146,20 @@ namespace InterSystems.Globals
 				user = "";
 			if (password == null)
 				password = "";
-			short* wsObj = (short*)Marshal.StringToHGlobalUni(namespc);
-			short* wsObj1 = (short*)Marshal.StringToHGlobalUni(user);
-			short* wsObj2 = (short*)Marshal.StringToHGlobalUni(password);
+			short* pszNamespace = (short*)Marshal.StringToHGlobalUni(namespc);
+			short* pszUser = (short*)Marshal.StringToHGlobalUni(user);
+			short* pszPassword = (short*)Marshal.StringToHGlobalUni(password);
 			try {
-				__implMethods.Connection_connectDotNetImpl(__impl, Marshal.GetFunctionPointerForDelegate(__exceptionDispatcher), wsObj, namespc.Length, wsObj1, user.Length, wsObj2, password.Length);
+				__implMethods.Connection_connectDotNetImpl(__impl, Marshal.GetFunctionPointerForDelegate(__exceptionDispatcher), pszNamespace, namespc.Length, pszUser, user.Length, pszPassword, password.Length);
 			} catch(AccessViolationException) {
 				if( ConnectionContext.GetOption(ConnectionContext.THREADING_MODEL) == ConnectionContext.THREADING_MODEL_THREAD_SPECIFIC )
 					throw new GlobalsException("Cannot connect. Thread-specific Connection requires Windows Vista or later.");
 				else
 					throw new GlobalsException("Internal error encountered while attempting to connect.");
 			} finally {
-				Marshal.FreeHGlobal((IntPtr)wsObj);
-				Marshal.FreeHGlobal((IntPtr)wsObj1);
-				Marshal.FreeHGlobal((IntPtr)wsObj2);
+				Marshal.FreeHGlobal((IntPtr)pszNamespace);
+				Marshal.FreeHGlobal((IntPtr)pszUser);
+				Marshal.FreeHGlobal((IntPtr)pszPassword);
 			}
 			__namespace = namespc;
 			__user = user;
@@ -227,11 +227,11 @@ namespace InterSystems.Globals
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (namespc == null)
 					throw new GlobalsException("Null namespace passed to Connection.setNamespace", GlobalsException.REQUIRED_PARAMETER_NULL);
-			short* wsObj = (short*)Marshal.StringToHGlobalUni(namespc);
+			short* pszNamespace = (short*)Marshal.StringToHGlobalUni(namespc);
 			try {
-				__implMethods.Connection_setNamespaceDotNetImpl(__impl, wsObj, namespc.Length);
+				__implMethods.Connection_setNamespaceDotNetImpl(__impl, pszNamespace, namespc.Length);
 			} finally {
-				Marshal.FreeHGlobal((IntPtr)wsObj);
+				Marshal.FreeHGlobal((IntPtr)pszNamespace);
 			}
 				__namespace = namespc;
 			} finally {
