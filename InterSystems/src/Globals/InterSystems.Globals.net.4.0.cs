@@ -241,13 +241,12 @@ namespace InterSystems.Globals {
               retVal = new decimal(0);
             else {
               bool isNegative = false;
-              long mantissaL = mantissa;
-              if (mantissaL < 0) {
+              if (mantissa < 0) {
                 isNegative = true;
-                mantissaL = -mantissaL;
+                mantissa = -mantissa;
               }
-              int low = (int) (mantissaL & 0xFFFFFFFF);
-              int middle = (int) ((mantissaL >> 32) & 0xFFFFFFFF);
+              int low = (int) (mantissa & 0xFFFFFFFF);
+              int middle = (int) ((mantissa >> 32) & 0xFFFFFFFF);
               retVal = new decimal(low, middle, 0, isNegative, (byte) precision);
             }
           }
