@@ -117,10 +117,9 @@ namespace InterSystems.Globals
 
 
 			// Create exception dispatching routine
-			ExceptionDispatcher ed = new ExceptionDispatcher(DispatchExceptions);
-			__exceptionDispatcher = ed;
+			__exceptionDispatcher = new ExceptionDispatcher(DispatchExceptions);
 
-			if(ConnectionContext.threadingModel == 3) {
+			if(ConnectionContext.threadingModel == ConnectionContext.THREADING_MODEL_THREAD_SPECIFIC) {
 				__session = new ThreadSpecificSession(__impl);
 			} else {
 				__session = new NonThreadSpecificSession();
@@ -147,20 +146,20 @@ namespace InterSystems.Globals
 				user = "";
 			if (password == null)
 				password = "";
-			short* wsObj = (short*)Marshal.StringToHGlobalUni(namespc);
-			short* wsObj1 = (short*)Marshal.StringToHGlobalUni(user);
-			short* wsObj2 = (short*)Marshal.StringToHGlobalUni(password);
+			short* pszNamespace = (short*)Marshal.StringToHGlobalUni(namespc);
+			short* pszUser = (short*)Marshal.StringToHGlobalUni(user);
+			short* pszPassword = (short*)Marshal.StringToHGlobalUni(password);
 			try {
-				__implMethods.Connection_connectDotNetImpl(__impl, Marshal.GetFunctionPointerForDelegate(__exceptionDispatcher), wsObj, namespc.Length, wsObj1, user.Length, wsObj2, password.Length);
+				__implMethods.Connection_connectDotNetImpl(__impl, Marshal.GetFunctionPointerForDelegate(__exceptionDispatcher), pszNamespace, namespc.Length, pszUser, user.Length, pszPassword, password.Length);
 			} catch(AccessViolationException) {
-				if( ConnectionContext.GetOption(1) == 3 )
+				if( ConnectionContext.GetOption(ConnectionContext.THREADING_MODEL) == ConnectionContext.THREADING_MODEL_THREAD_SPECIFIC )
 					throw new GlobalsException("Cannot connect. Thread-specific Connection requires Windows Vista or later.");
 				else
 					throw new GlobalsException("Internal error encountered while attempting to connect.");
 			} finally {
-				Marshal.FreeHGlobal((IntPtr)wsObj);
-				Marshal.FreeHGlobal((IntPtr)wsObj1);
-				Marshal.FreeHGlobal((IntPtr)wsObj2);
+				Marshal.FreeHGlobal((IntPtr)pszNamespace);
+				Marshal.FreeHGlobal((IntPtr)pszUser);
+				Marshal.FreeHGlobal((IntPtr)pszPassword);
 			}
 			__namespace = namespc;
 			__user = user;
@@ -227,12 +226,12 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (namespc == null)
-					throw new GlobalsException("Null namespace passed to Connection.setNamespace", 403);
-			short* wsObj = (short*)Marshal.StringToHGlobalUni(namespc);
+					throw new GlobalsException("Null namespace passed to Connection.setNamespace", GlobalsException.REQUIRED_PARAMETER_NULL);
+			short* pszNamespace = (short*)Marshal.StringToHGlobalUni(namespc);
 			try {
-				__implMethods.Connection_setNamespaceDotNetImpl(__impl, wsObj, namespc.Length);
+				__implMethods.Connection_setNamespaceDotNetImpl(__impl, pszNamespace, namespc.Length);
 			} finally {
-				Marshal.FreeHGlobal((IntPtr)wsObj);
+				Marshal.FreeHGlobal((IntPtr)pszNamespace);
 			}
 				__namespace = namespc;
 			} finally {
@@ -308,8 +307,7 @@ namespace InterSystems.Globals
 			bool lockTaken = false;
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
-				int level = __implMethods.Connection_transactionLevelDotNetImpl(__impl);
-				return level;
+				return __implMethods.Connection_transactionLevelDotNetImpl(__impl);
 			} finally {
 				if (lockTaken) Monitor.Exit(SyncLock);
 			}
@@ -320,7 +318,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started)
-					throw new GlobalsException("Must connect before calling Connection.CreateNodeReference()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CreateNodeReference()", GlobalsException.NOT_CONNECTED);
 
 				NodeReference n = __session.CreateNodeReference();
 
@@ -342,7 +340,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started)
-					throw new GlobalsException("Must connect before calling Connection.CreateNodeReference()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CreateNodeReference()", GlobalsException.NOT_CONNECTED);
 				NodeReference n;
 				if (name == null)
 					n = __session.CreateNodeReference();
@@ -366,7 +364,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started)
-					throw new GlobalsException("Must connect before calling Connection.CreateClassNodeReference()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CreateClassNodeReference()", GlobalsException.NOT_CONNECTED);
 
 				NodeReference n = __session.CreateClassNodeReference(GetCacheClassName(className));
 
@@ -401,7 +399,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (bufferSize <= 0)
-					throw new GlobalsException("Buffer size < 0 passed to Connection.CreateList", 404);
+					throw new GlobalsException("Buffer size < 0 passed to Connection.CreateList", GlobalsException.PARAMETER_OUT_OF_RANGE);
 				return __session.CreateList(bufferSize);
 			} finally {
 				if (lockTaken) Monitor.Exit(SyncLock);
@@ -425,7 +423,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started)
-					throw new GlobalsException("Must connect before calling Connection.CreateGlobalsDirectory()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CreateGlobalsDirectory()", GlobalsException.NOT_CONNECTED);
 				return new GlobalsDirectory(NextGlobalsDirectoryName(), __namespace, __impl);
 			} finally {
 				if (lockTaken) Monitor.Exit(SyncLock);
@@ -457,7 +455,7 @@ namespace InterSystems.Globals
 			short* pszRoutineName = null;
 			short** pszArgs = (short**)0;
 			if (argLength > 0) {
-				pszArgs = (short**)((IntPtr)Marshal.AllocHGlobal(argLength * sizeof(short*)));
+				pszArgs = (short**)Marshal.AllocHGlobal(argLength * sizeof(short*));
 			}
 
 			int i = 0;
@@ -467,7 +465,7 @@ namespace InterSystems.Globals
 
 				for (; i < argLength; i++) {
 					if (args[i] == null)
-						pszArgs[i] = (short*)((IntPtr)0);
+						pszArgs[i] = null;
 					else
 						pszArgs[i] = (short*)Marshal.StringToHGlobalUni(args[i]);
 				}
@@ -519,11 +517,11 @@ namespace InterSystems.Globals
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started) {
 					if (returnOption == RETURN_OPTION_BYTES)
-						throw new GlobalsException("Must connect before calling Connection.CallBytesFunction()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallBytesFunction()", GlobalsException.NOT_CONNECTED);
 					else if (returnOption == RETURN_OPTION_VALUELIST)
-						throw new GlobalsException("Must connect before calling Connection.CallListFunction()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallListFunction()", GlobalsException.NOT_CONNECTED);
 					else
-						throw new GlobalsException("Must connect before calling Connection.CallFunction()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallFunction()", GlobalsException.NOT_CONNECTED);
 				}
 				if (functionName == null || routineName == null) {
 					if (returnOption == RETURN_OPTION_BYTES)
@@ -546,8 +544,8 @@ namespace InterSystems.Globals
 				} else {
 					argLength = args.Length;
 					if (argLength > 0) {
-						argValues = (MDS_ARG*)((IntPtr)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength));
-						paramTypes = (byte*)((IntPtr)Marshal.AllocHGlobal(argLength));
+						argValues = (MDS_ARG*)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength);
+						paramTypes = (byte*)Marshal.AllocHGlobal(argLength);
 					}
 				}
 				int i = 0;
@@ -564,26 +562,26 @@ namespace InterSystems.Globals
 							argValues[i].stringArg = (short*)Marshal.StringToHGlobalUni((String)o);
 							paramTypes[i] = ARG_TYPE_STRING ;
 							if (paramLengths == null) {
-								paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+								paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 							}
 							paramLengths[i] = ((String)o).Length;
 						} else if (o is byte[]) {
 							paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 							if (paramLengths == null) {
-								paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+								paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 							}
 							paramLengths[i] = ((byte[])o).Length;
-							argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(((byte[])o).Length));
+							argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(((byte[])o).Length);
 							Marshal.Copy((byte[])o, 0, (IntPtr)argValues[i].bytesArg, ((byte[])o).Length);
 						} else if (o is ByteArrayRegion) {
 							paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 							if (paramLengths == null) {
-								paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+								paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 							}
 							int len = ((ByteArrayRegion)o).Length;
 							int offset = ((ByteArrayRegion)o).Offset;
 							paramLengths[i] = len;
-							argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(len));
+							argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(len);
 							try {
 								Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 							} catch (Exception e) {
@@ -665,7 +663,7 @@ namespace InterSystems.Globals
 			try {
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started) {
-					throw new GlobalsException("Must connect before calling Connection.CallProcedure()", 401);
+					throw new GlobalsException("Must connect before calling Connection.CallProcedure()", GlobalsException.NOT_CONNECTED);
 				}
 				if (procedureName == null || routineName == null) {
 					throw new GlobalsException("Procedure name and routine name passed to CallProcedure must not be null");
@@ -683,8 +681,8 @@ namespace InterSystems.Globals
 			} else {
 				argLength = args.Length;
 				if (argLength > 0) {
-					argValues = (MDS_ARG*)((IntPtr)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength));
-					paramTypes = (byte*)((IntPtr)Marshal.AllocHGlobal(argLength));
+					argValues = (MDS_ARG*)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength);
+					paramTypes = (byte*)Marshal.AllocHGlobal(argLength);
 				}
 			}
 			int i = 0;
@@ -701,26 +699,26 @@ namespace InterSystems.Globals
 						argValues[i].stringArg = (short*)Marshal.StringToHGlobalUni((String)o);
 						paramTypes[i] = ARG_TYPE_STRING ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						paramLengths[i] = ((String)o).Length;
 					} else if (o is byte[]) {
 						paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						paramLengths[i] = ((byte[])o).Length;
-						argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(((byte[])o).Length));
+						argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(((byte[])o).Length);
 						Marshal.Copy((byte[])o, 0, (IntPtr)argValues[i].bytesArg, ((byte[])o).Length);
 					} else if (o is ByteArrayRegion) {
 					       	paramTypes[i] = ARG_TYPE_BYTE_ARRAY  ;
 						if(paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						int len = ((ByteArrayRegion)o).Length;
 						int offset = ((ByteArrayRegion)o).Offset;
 						paramLengths[i] = len;
-						argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(len));
+						argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(len);
 						try {
 							Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 						} catch (Exception e) {
@@ -795,13 +793,13 @@ namespace InterSystems.Globals
 				Monitor.Enter(SyncLock, ref lockTaken);
 				if (!__started) {
 					if (returnOption == RETURN_OPTION_BYTES)
-						throw new GlobalsException("Must connect before calling Connection.CallBytesClassMethod()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallBytesClassMethod()", GlobalsException.NOT_CONNECTED);
 					else if (returnOption == RETURN_OPTION_VALUELIST)
-						throw new GlobalsException("Must connect before calling Connection.CallListClassMethod()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallListClassMethod()", GlobalsException.NOT_CONNECTED);
 					else if (returnOption == RETURN_OPTION_VOID)
-						throw new GlobalsException("Must connect before calling Connection.CallVoidClassMethod()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallVoidClassMethod()", GlobalsException.NOT_CONNECTED);
 					else
-						throw new GlobalsException("Must connect before calling Connection.CallClassMethod()", 401);
+						throw new GlobalsException("Must connect before calling Connection.CallClassMethod()", GlobalsException.NOT_CONNECTED);
 				}
 				if (className == null || methodName == null) {
 					if (returnOption == RETURN_OPTION_BYTES)
@@ -826,8 +824,8 @@ namespace InterSystems.Globals
 			} else {
 				argLength = args.Length;
 				if (argLength > 0) {
-					argValues = (MDS_ARG*)((IntPtr)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength));
-					paramTypes = (byte*)((IntPtr)Marshal.AllocHGlobal(argLength));
+					argValues = (MDS_ARG*)Marshal.AllocHGlobal(sizeof(MDS_ARG) * argLength);
+					paramTypes = (byte*)Marshal.AllocHGlobal(argLength);
 				}
 			}
 
@@ -844,26 +842,26 @@ namespace InterSystems.Globals
 						argValues[i].stringArg = (short*)Marshal.StringToHGlobalUni((String)o);
 						paramTypes[i] = ARG_TYPE_STRING ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						paramLengths[i] = ((String)o).Length;
 					} else if (o is byte[]) {
 						paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						paramLengths[i] = ((byte[])o).Length;
-						argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(((byte[])o).Length));
+						argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(((byte[])o).Length);
 						Marshal.Copy((byte[])o, 0, (IntPtr)argValues[i].bytesArg, ((byte[])o).Length);
 					} else if (o is ByteArrayRegion) {
 						paramTypes[i] = ARG_TYPE_BYTE_ARRAY ;
 						if (paramLengths == null) {
-							paramLengths = (int*)((IntPtr)Marshal.AllocHGlobal(argLength * 4));
+							paramLengths = (int*)Marshal.AllocHGlobal(argLength * 4);
 						}
 						int len = ((ByteArrayRegion)o).Length;
 						int offset = ((ByteArrayRegion)o).Offset;
 						paramLengths[i] = len;
-						argValues[i].bytesArg = (byte*)((IntPtr)Marshal.AllocHGlobal(len));
+						argValues[i].bytesArg = (byte*)Marshal.AllocHGlobal(len);
 						try {
 							Marshal.Copy(((ByteArrayRegion)o).SourceArray, offset, (IntPtr)argValues[i].bytesArg, len);
 						} catch (Exception e) {
@@ -989,7 +987,7 @@ namespace InterSystems.Globals
 				} else {
 					argLength = args.Length;
 					if (argLength > 0) {
-						pszArgs = (short**)((IntPtr)Marshal.AllocHGlobal(argLength * sizeof(short*)));
+						pszArgs = (short**)Marshal.AllocHGlobal(argLength * sizeof(short*));
 					}
 				}
 
@@ -1000,9 +998,9 @@ namespace InterSystems.Globals
 
 					for (; i < argLength; i++) {
 						if (args[i] == null)
-							pszArgs[i] = (short*)((IntPtr)0);
+							pszArgs[i] = null;
 						else
-							pszArgs[i] = (short*)Marshal.StringToHGlobalUni((String)args[i]);
+							pszArgs[i] = (short*)Marshal.StringToHGlobalUni(args[i]);
 					}
 					short* ws = __implMethods.Connection_callCOSFunctionDotNetImpl(__impl, pszFunctionName, functionName.Length, pszRoutineName, routineName.Length, pszArgs, argLength, &len);
 					if (ws != null)
@@ -1063,7 +1061,7 @@ namespace InterSystems.Globals
 							BindingFlags.InvokeMethod,
 							null, __ADOConnection, null);
 					}
-					return (DbConnection)__ADOConnection;
+					return __ADOConnection;
 				} catch (Exception e) {
 					throw new GlobalsException("Error creating ADO connection: "
 						+ e.Message);

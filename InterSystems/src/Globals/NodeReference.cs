@@ -204,7 +204,7 @@ namespace InterSystems.Globals
 				if( name == null )
 				{
 					throw new GlobalsException( "Name passed to NodeReference.setName is null",
-						403 );
+						GlobalsException.REQUIRED_PARAMETER_NULL );
 				}
 
 				unsafe {
@@ -229,7 +229,7 @@ namespace InterSystems.Globals
 				if( name == null )
 				{
 					throw new GlobalsException( "Name passed to NodeReference.setNameNoValidate is null",
-						403 );
+						GlobalsException.REQUIRED_PARAMETER_NULL );
 				}
 
 				unsafe {
@@ -266,7 +266,7 @@ namespace InterSystems.Globals
 					__outputBufferSize = 0;
 				}
 				__implMethods.NodeReference_closeDotNetImpl( __impl );
-				__impl = (long)0;
+				__impl = 0;
 			}
 		}
 
@@ -297,7 +297,7 @@ namespace InterSystems.Globals
 						retObject = (int)retRef;
 					} else if( retType == CACHE_IEEE_DBL )
 					{
-						retObject = (Object)retDouble;
+						retObject = retDouble;
 					}
 				}
 				finally
@@ -336,7 +336,7 @@ namespace InterSystems.Globals
 						retObject = (int)retRef;
 					} else if( retType == CACHE_IEEE_DBL )
 					{
-						retObject = (Object)retDouble;
+						retObject = retDouble;
 					}
 				}
 				finally
@@ -547,7 +547,7 @@ namespace InterSystems.Globals
 			{
 				long listImpl = __implMethods.NodeReference_getListDotNetImpl( __impl );
 
-				if( listImpl == (long)0 )
+				if( listImpl == 0 )
 				{
 					return null;
 				} else
@@ -561,7 +561,7 @@ namespace InterSystems.Globals
 		{
 			lock( SyncLock )
 			{
-				long listImpl = (long)0;
+				long listImpl = 0;
 
 				try
 				{
@@ -573,7 +573,7 @@ namespace InterSystems.Globals
 					__implMethods.NodeReference_setSubscriptCountDotNetImpl( __impl, __subscriptCount );
 				}
 
-				if( listImpl == (long)0 )
+				if( listImpl == 0 )
 				{
 					return null;
 				} else
@@ -793,10 +793,10 @@ namespace InterSystems.Globals
 		{
 			lock( SyncLock )
 			{
-				long retRef = (long)0;
+				long retRef = 0;
 				if( value == null || offset >= value.Length )
 				{
-					return (long)0;
+					return 0;
 				}
 				unsafe {
 					if( offset + length > value.Length )
@@ -805,7 +805,7 @@ namespace InterSystems.Globals
 					}
 					if( length == 0 )
 					{
-						return (long)0;
+						return 0;
 					}
 					if( length > __outputBufferSize )
 					{
@@ -1097,7 +1097,7 @@ namespace InterSystems.Globals
 		{
 			lock( SyncLock )
 			{
-				long retValue = (long)0;
+				long retValue = 0;
 				try
 				{
 					AppendTemporarySubscripts( subscripts );
@@ -1406,22 +1406,21 @@ namespace InterSystems.Globals
 
 					if( retType == CACHE_WSTRING )
 					{
-						String retString = Marshal.PtrToStringUni( (IntPtr)retLocation, retLength );
-						return (Object)retString;
+						return Marshal.PtrToStringUni( (IntPtr)retLocation, retLength );
 					}
 
 					if( retType == CACHE_INT )
 					{
-						return (Object)retLocation;
+						return retLocation;
 					}
 					if( retType == CACHE_INT4 )
 					{
-						return (Object)(int) retLocation;
+						return (int) retLocation;
 					}
 
 					if( retType == CACHE_IEEE_DBL )
 					{
-						return (Object)retDouble;
+						return retDouble;
 					}
 
 					return null; // unknown type of object retrieved
@@ -1556,39 +1555,39 @@ namespace InterSystems.Globals
 				return null;
 
 			//--- check if first char is a parenthesis 
-			int idx = refString.IndexOf( (char)'(' ) + 1;
-			if( idx == 0 )
+			int start = refString.IndexOf( '(' ) + 1;
+			if( start == 0 )
 				return new Object[0];
 
 			//--- get subscript count
 			int subCnt = 1;
-			int idx2 = IndexOfUnquoted( refString, ',', 0 );
-			while( idx2 > 0 )
+			int end = IndexOfUnquoted( refString, ',', 0 );
+			while( end > 0 )
 			{
-				idx2 = IndexOfUnquoted( refString, ',', idx2 + 1 );
+				end = IndexOfUnquoted( refString, ',', end + 1 );
 				subCnt++;
 			}
 			retValue = new Object[subCnt];
 
-			int endSubscriptIDX;
-			for( int idx3 = 0; idx3 < subCnt; idx3++ )
+			char endDelimiter;
+			for( int i = 0; i < subCnt; i++ )
 			{
-				if( idx3 + 1 == subCnt )
+				if( i + 1 == subCnt )
 				{
-					endSubscriptIDX = ')';
+					endDelimiter = ')';
 				} else
 				{
-					endSubscriptIDX = ',';
+					endDelimiter = ',';
 				}
-				idx2 = IndexOfUnquoted( refString, (char)endSubscriptIDX, idx );
-				if( refString[idx] == '\"' && refString[idx2 - 1] == '\"' )
+				end = IndexOfUnquoted( refString, endDelimiter, start );
+				if( refString[start] == '\"' && refString[end - 1] == '\"' )
 				{
-					retValue[idx3] = (Object)refString.Substring( idx + 1, idx2 - idx - 2 ).Replace( "\"\"", "\"" );
+					retValue[i] = refString.Substring( start + 1, end - start - 2 ).Replace( "\"\"", "\"" );
 				} else
 				{
-					retValue[idx3] = (Object)refString.Substring( idx, idx2 - idx );
+					retValue[i] = refString.Substring( start, end - start );
 				}
-				idx = idx2 + 1;
+				start = end + 1;
 			}
 			return retValue;
 		}
@@ -1838,11 +1837,11 @@ namespace InterSystems.Globals
 			}
 		}
 
-		internal void SetECPMode( int mode, int param )
+		internal void SetECPMode( int mode, int rangeSize )
 		{
 			lock( SyncLock )
 			{
-				__implMethods.NodeReference_setECPModeDotNetImpl( __impl, mode, param );
+				__implMethods.NodeReference_setECPModeDotNetImpl( __impl, mode, rangeSize );
 			}
 		}
 
